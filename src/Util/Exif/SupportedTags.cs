@@ -1,0 +1,130 @@
+using System;
+
+namespace Com.Obtarix.KUpload.Util.Exif
+{
+    internal sealed class SupportedTags : System.Collections.Hashtable
+    {
+        public SupportedTags()
+        {
+            this.Add(0x0100, new ExifTag(0x0100, "ImageWidth", "Image width"));
+            this.Add(0x0101, new ExifTag(0x0101, "ImageHeight", "Image height"));
+            this.Add(0x0000, new ExifTag(0x0000, "GPSVersionID", "GPS tag version"));
+            this.Add(0x0005, new ExifTag(0x0005, "GPSAltitudeRef", "Altitude reference"));
+            this.Add(0x0111, new ExifTag(0x0111, "StripOffsets", "Image data location"));
+            this.Add(0x0116, new ExifTag(0x0116, "RowsPerStrip", "Number of rows per strip"));
+            this.Add(0x0117, new ExifTag(0x0117, "StripByteCounts", "Bytes per compressed strip"));
+            this.Add(0xA002, new ExifTag(0xA002, "PixelXDimension", "Valid image width"));
+            this.Add(0xA003, new ExifTag(0xA003, "PixelYDimension", "Valid image height"));
+            this.Add(0x0102, new ExifTag(0x0102, "BitsPerSample", "Number of bits per component"));
+            this.Add(0x0103, new ExifTag(0x0103, "Compression", "Compression scheme"));
+            this.Add(0x0106, new ExifTag(0x0106, "PhotometricInterpretation", "Pixel composition"));
+            this.Add(0x0112, new ExifTag(0x0112, "Orientation", "Orientation of image"));
+            this.Add(0x0115, new ExifTag(0x0115, "SamplesPerPixel", "Number of components"));
+            this.Add(0x011C, new ExifTag(0x011C, "PlanarConfiguration", "Image data arrangement"));
+            this.Add(0x0212, new ExifTag(0x0212, "YCbCrSubSampling", "Subsampling ratio of Y to C"));
+            this.Add(0x0213, new ExifTag(0x0213, "YCbCrPositioning", "Y and C positioning"));
+            this.Add(0x0128, new ExifTag(0x0128, "ResolutionUnit", "Unit of X and Y resolution"));
+            this.Add(0x012D, new ExifTag(0x012D, "TransferFunction", "Transfer function"));
+            this.Add(0xA001, new ExifTag(0xA001, "ColorSpace", "Color space information"));
+            this.Add(0x8822, new ExifTag(0x8822, "ExposureProgram", "Exposure program"));
+            this.Add(0x8827, new ExifTag(0x8827, "ISOSpeedRatings", "ISO speed rating"));
+            this.Add(0x9207, new ExifTag(0x9207, "MeteringMode", "Metering mode"));
+            this.Add(0x9208, new ExifTag(0x9208, "LightSource", "Light source"));
+            this.Add(0x9209, new ExifTag(0x9209, "Flash", "Flash"));
+            this.Add(0x9214, new ExifTag(0x9214, "SubjectArea", "Subject area"));
+            this.Add(0xA210, new ExifTag(0xA210, "FocalPlaneResolutionUnit", "Focal plane resolution unit"));
+            this.Add(0xA214, new ExifTag(0xA214, "SubjectLocation", "Subject location"));
+            this.Add(0xA217, new ExifTag(0xA217, "SensingMethod", "Sensing method"));
+            this.Add(0xA401, new ExifTag(0xA401, "CustomRendered", "Custom image processing"));
+            this.Add(0xA402, new ExifTag(0xA402, "ExposureMode", "Exposure mode"));
+            this.Add(0xA403, new ExifTag(0xA403, "WhiteBalance", "White balance"));
+            this.Add(0xA405, new ExifTag(0xA405, "FocalLengthIn35mmFilm", "Focal length in 35 mm film"));
+            this.Add(0xA406, new ExifTag(0xA406, "SceneCaptureType", "Scene capture type"));
+            this.Add(0xA408, new ExifTag(0xA408, "Contrast", "Contrast"));
+            this.Add(0xA409, new ExifTag(0xA409, "Saturation", "Saturation"));
+            this.Add(0xA40A, new ExifTag(0xA40A, "Sharpness", "Sharpness"));
+            this.Add(0xA40C, new ExifTag(0xA40C, "SubjectDistanceRange", "Subject distance range"));
+            this.Add(0x001E, new ExifTag(0x001E, "GPSDifferential", "GPS differential correction"));
+            this.Add(0x9201, new ExifTag(0x9201, "ShutterSpeedValue", "Shutter speed"));
+            this.Add(0x9203, new ExifTag(0x9203, "BrightnessValue", "Brightness"));
+            this.Add(0x9204, new ExifTag(0x9204, "ExposureBiasValue", "Exposure bias"));
+            this.Add(0x0201, new ExifTag(0x0201, "JPEGInterchangeFormat", "Offset to JPEG SOI"));
+            this.Add(0x0202, new ExifTag(0x0202, "JPEGInterchangeFormatLength", "Bytes of JPEG data"));
+            this.Add(0x011A, new ExifTag(0x011A, "XResolution", "Image resolution in width direction"));
+            this.Add(0x011B, new ExifTag(0x011B, "YResolution", "Image resolution in height direction"));
+            this.Add(0x013E, new ExifTag(0x013E, "WhitePoint", "White point chromaticity"));
+            this.Add(0x013F, new ExifTag(0x013F, "PrimaryChromaticities", "Chromaticities of primaries"));
+            this.Add(0x0211, new ExifTag(0x0211, "YCbCrCoefficients", "Color space transformation matrix coefficients"));
+            this.Add(0x0214, new ExifTag(0x0214, "ReferenceBlackWhite", "Pair of black and white reference values"));
+            this.Add(0x9102, new ExifTag(0x9102, "CompressedBitsPerPixel", "Image compression mode"));
+            this.Add(0x829A, new ExifTag(0x829A, "ExposureTime", "Exposure time"));
+            this.Add(0x829D, new ExifTag(0x829D, "FNumber", "F number"));
+            this.Add(0x9202, new ExifTag(0x9202, "ApertureValue", "Aperture"));
+            this.Add(0x9205, new ExifTag(0x9205, "MaxApertureValue", "Maximum lens aperture"));
+            this.Add(0x9206, new ExifTag(0x9206, "SubjectDistance", "Subject distance"));
+            this.Add(0x920A, new ExifTag(0x920A, "FocalLength", "Lens focal length"));
+            this.Add(0xA20B, new ExifTag(0xA20B, "FlashEnergy", "Flash energy"));
+            this.Add(0xA20E, new ExifTag(0xA20E, "FocalPlaneXResolution", "Focal plane X resolution"));
+            this.Add(0xA20F, new ExifTag(0xA20F, "FocalPlaneYResolution", "Focal plane Y resolution"));
+            this.Add(0xA215, new ExifTag(0xA215, "ExposureIndex", "Exposure index"));
+            this.Add(0xA404, new ExifTag(0xA404, "DigitalZoomRatio", "Digital zoom ratio"));
+            this.Add(0xA407, new ExifTag(0xA407, "GainControl", "Gain control"));
+            this.Add(0x0002, new ExifTag(0x0002, "GPSLatitude", "Latitude"));
+            this.Add(0x0004, new ExifTag(0x0004, "GPSLongitude", "Longitude"));
+            this.Add(0x0006, new ExifTag(0x0006, "GPSAltitude", "Altitude"));
+            this.Add(0x0007, new ExifTag(0x0007, "GPSTimeStamp", "GPS time (atomic clock)"));
+            this.Add(0x000B, new ExifTag(0x000B, "GPSDOP", "Measurement precision"));
+            this.Add(0x000D, new ExifTag(0x000D, "GPSSpeed", "Speed of GPS receiver"));
+            this.Add(0x000F, new ExifTag(0x000F, "GPSTrack", "Direction of movement"));
+            this.Add(0x0011, new ExifTag(0x0011, "GPSImgDirection", "Direction of image"));
+            this.Add(0x0014, new ExifTag(0x0014, "GPSDestLatitude", "Latitude of destination"));
+            this.Add(0x0016, new ExifTag(0x0016, "GPSDestLongitude", "Longitude of destination"));
+            this.Add(0x0018, new ExifTag(0x0018, "GPSDestBearing", "Bearing of destination"));
+            this.Add(0x001A, new ExifTag(0x001A, "GPSDestDistance", "Distance to destination"));
+            this.Add(0x0132, new ExifTag(0x0132, "DateTime", "File change date and time"));
+            this.Add(0x010E, new ExifTag(0x010E, "ImageDescription", "Image title"));
+            this.Add(0x010F, new ExifTag(0x010F, "Make", "Image input equipment manufacturer"));
+            this.Add(0x0110, new ExifTag(0x0110, "Model", "Image input equipment model"));
+            this.Add(0x0131, new ExifTag(0x0131, "Software", "Software used"));
+            this.Add(0x013B, new ExifTag(0x013B, "Artist", "Person who created the image"));
+            this.Add(0x8298, new ExifTag(0x8298, "Copyright", "Copyright holder"));
+            this.Add(0xA004, new ExifTag(0xA004, "RelatedSoundFile", "Related audio file"));
+            this.Add(0x9003, new ExifTag(0x9003, "DateTimeOriginal", "Date and time of original data generation"));
+            this.Add(0x9004, new ExifTag(0x9004, "DateTimeDigitized", "Date and time of digital data generation"));
+            this.Add(0x9290, new ExifTag(0x9290, "SubSecTime", "DateTime subseconds"));
+            this.Add(0x9291, new ExifTag(0x9291, "SubSecTimeOriginal", "DateTimeOriginal subseconds"));
+            this.Add(0x9292, new ExifTag(0x9292, "SubSecTimeDigitized", "DateTimeDigitized subseconds"));
+            this.Add(0xA420, new ExifTag(0xA420, "ImageUniqueID", "Unique image ID"));
+            this.Add(0x8824, new ExifTag(0x8824, "SpectralSensitivity", "Spectral sensitivity"));
+            this.Add(0x0001, new ExifTag(0x0001, "GPSLatitudeRef", "North or South Latitude"));
+            this.Add(0x0003, new ExifTag(0x0003, "GPSLongitudeRef", "East or West Longitude"));
+            this.Add(0x0008, new ExifTag(0x0008, "GPSSatellites", "GPS satellites used for measurement"));
+            this.Add(0x0009, new ExifTag(0x0009, "GPSStatus", "GPS receiver status"));
+            this.Add(0x000A, new ExifTag(0x000A, "GPSMeasureMode", "GPS measurement mode"));
+            this.Add(0x000C, new ExifTag(0x000C, "GPSSpeedRef", "Speed unit"));
+            this.Add(0x000E, new ExifTag(0x000E, "GPSTrackRef", "Reference for direction of movement"));
+            this.Add(0x0010, new ExifTag(0x0010, "GPSImgDirectionRef", "Reference for direction of image"));
+            this.Add(0x0012, new ExifTag(0x0012, "GPSMapDatum", "Geodetic survey data used"));
+            this.Add(0x0013, new ExifTag(0x0013, "GPSDestLatitudeRef", "Reference for latitude of destination"));
+            this.Add(0x0015, new ExifTag(0x0015, "GPSDestLongitudeRef", "Reference for longitude of destination"));
+            this.Add(0x0017, new ExifTag(0x0017, "GPSDestBearingRef", "Reference for bearing of destination"));
+            this.Add(0x0019, new ExifTag(0x0019, "GPSDestDistanceRef", "Reference for distance to destination"));
+            this.Add(0x001D, new ExifTag(0x001D, "GPSDateStamp", "GPS date"));
+            this.Add(0x8828, new ExifTag(0x8828, "OECF", "Optoelectric conversion factor"));
+            this.Add(0xA20C, new ExifTag(0xA20C, "SpatialFrequencyResponse", "Spatial frequency response"));
+            this.Add(0xA300, new ExifTag(0xA300, "FileSource", "File source"));
+            this.Add(0xA301, new ExifTag(0xA301, "SceneType", "Scene type"));
+            this.Add(0xA302, new ExifTag(0xA302, "CFAPattern", "CFA pattern"));
+            this.Add(0xA40B, new ExifTag(0xA40B, "DeviceSettingDescription", "Device settings description"));
+            this.Add(0x9000, new ExifTag(0x9000, "ExifVersion", "Exif version"));
+            this.Add(0xA000, new ExifTag(0xA000, "FlashpixVersion", "Supported Flashpix version"));
+            this.Add(0x9101, new ExifTag(0x9101, "ComponentsConfiguration", "Meaning of each component"));
+            this.Add(0x927C, new ExifTag(0x927C, "MakerNote", "Manufacturer notes"));
+            this.Add(0x9286, new ExifTag(0x9286, "UserComment", "User comments"));
+            this.Add(0x001B, new ExifTag(0x001B, "GPSProcessingMethod", "Name of GPS processing method"));
+            this.Add(0x001C, new ExifTag(0x001C, "GPSAreaInformation", "Name of GPS area"));
+        }
+
+
+    }
+}
