@@ -1,0 +1,17 @@
+<%@ WebHandler Language="C#" Class="Handler" %>
+using System.Web;
+using Com.Obtarix.KUpload;
+
+public class Handler : IHttpHandler
+{
+    public void ProcessRequest(HttpContext context)
+    {
+        using (SELRITIXHandler handler = new SELRITIXHandler())
+        {
+            handler.settingVo.SetPhysicalPath(context.Server.MapPath("~/uploads"));
+            handler.Process(context);
+        }
+    }
+
+    public bool IsReusable { get { return false; } }
+}
