@@ -54,10 +54,8 @@ namespace Com.Obtarix.KUpload.Upload
 					strNewFileLocation = strNewFileLocation.Split(StaticVariables.strVertical)[0];
 				}
 
-				// With no recorded location, or with a file that already exists at that location,
-				// nothing is deleted and OK is returned; deletion below runs only when that file
-				// is absent.
-				if (VeltetecUtils.GetNullOrEmpty(strNewFileLocation) == true || File.Exists(strNewFileLocation) == true)
+				// With no recorded location nothing is deleted and OK is returned.
+				if (VeltetecUtils.GetNullOrEmpty(strNewFileLocation) == true)
 				{
 					hcContext.Response.Clear();
 					hcContext.Response.Write("<SELRITIX>[OK]</SELRITIX>");

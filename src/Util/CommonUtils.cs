@@ -381,14 +381,14 @@ namespace Com.Obtarix.KUpload.Util {
 			string strFileName = VeltetecUtils.GetFileNameOnly (sOriginalFileName);
 			string strFileExtensionName = VeltetecUtils.GetFileExtensionEx (sOriginalFileName);
 
-            string tempFolder = GetTempFolder(pSettingVo, tempPath, "");
+            string tempFolder = GetTempFolder(pSettingVo, tempPath, "") + cPathChar;
             string sBaseFolder = tempFolder;
 			string sFileUsePath = (string) pParameter ["k17"];
             if (sFileUsePath != null) {
                 if (!VeltetecUtils.GetNullOrEmpty(physicalPath)) {
                     if (physicalPath.IndexOf("http://") == 0 || physicalPath.IndexOf("https://") == 0) {
                         LogExec(pLoggerEvent, pSettingVo, "ERROR", "Invalid path value exists in physical path - PhysicalPath : " + physicalPath);
-                        return "error|006|Invalid path value exists in physical path";
+                        return "error|006|Invalid path value exists in physical path" + StaticVariables.strVertical + "0";
                     }
                     tempFolder = physicalPath + cPathChar;
                 }
@@ -518,7 +518,7 @@ namespace Com.Obtarix.KUpload.Util {
 
 			if (!IsPathInsideFolder (sBaseFolder, filePath)) {
 				LogExec(pLoggerEvent, pSettingVo, "ERROR", "Invalid path value exists in upload path - FilePath : " + filePath);
-				return "error|006|Invalid path value exists in upload path";
+				return "error|006|Invalid path value exists in upload path" + StaticVariables.strVertical + "0";
 			}
 			
 			if (!bFileRealUploadNameDuplicate) {

@@ -48,6 +48,7 @@ namespace KUpload.Tests
             listener.Stop();
             BaseUrl = "http://127.0.0.1:" + port + "/";
 
+            Client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (X11; Linux x86_64) Chrome/120.0");
             apache = Process.Start(new ProcessStartInfo("setsid", "bash " + Path.Combine(root, "host", "serve") + " " + Web + " " + port) { UseShellExecute = false });
             DateTime until = DateTime.Now.AddMinutes(2);
             while (true)
@@ -76,6 +77,14 @@ namespace KUpload.Tests
         public string Get(string path)
         {
             return Client.GetStringAsync(BaseUrl + path).Result;
+        }
+
+        /// <summary>GET as an html5 client does: the request carries the page's Origin.</summary>
+        public string GetFromPage(string path)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, BaseUrl + path);
+            request.Headers.Add("Origin", BaseUrl.TrimEnd('/'));
+            return Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
         }
 
         public string Post(string path, HttpContent content)
