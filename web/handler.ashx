@@ -9,6 +9,7 @@ public class Handler : IHttpHandler
         using (SELRITIXHandler handler = new SELRITIXHandler())
         {
             handler.settingVo.SetPhysicalPath(context.Server.MapPath("~/uploads"));
+            handler.settingVo.SetDownloadRootPath(context.Server.MapPath("~/uploads"));
             handler.Process(context);
         }
     }

@@ -207,7 +207,7 @@ namespace Com.Obtarix.KUpload.Common
             else
             {
                 hcContext.Response.Clear();
-                hcContext.Response.Write(GetResponseString(hcContext, htParameter, "<SELRITIX>[OK]"));
+                hcContext.Response.Write(GetResponseString(hcContext, htParameter, "<SELRITIX>[OK]</SELRITIX>"));
             }            
         }
 

@@ -82,9 +82,18 @@ namespace KUpload.Tests
         /// <summary>GET as an html5 client does: the request carries the page's Origin.</summary>
         public string GetFromPage(string path)
         {
+            return Fetch(path, "Origin", BaseUrl.TrimEnd('/')).Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>GET with extra request headers (name, value, ...), answering the whole response.</summary>
+        public HttpResponseMessage Fetch(string path, params string[] headers)
+        {
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, BaseUrl + path);
-            request.Headers.Add("Origin", BaseUrl.TrimEnd('/'));
-            return Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+            for (int i = 0; i < headers.Length; i += 2)
+            {
+                request.Headers.TryAddWithoutValidation(headers[i], headers[i + 1]);
+            }
+            return Client.SendAsync(request).Result;
         }
 
         public string Post(string path, HttpContent content)

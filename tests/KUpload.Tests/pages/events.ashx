@@ -11,6 +11,7 @@ public class Events : IHttpHandler
         using (SELRITIXHandler handler = new SELRITIXHandler())
         {
             handler.settingVo.SetPhysicalPath(context.Server.MapPath("~/uploads"));
+            handler.settingVo.SetDownloadRootPath(context.Server.MapPath("~/uploads"));
             switch (context.Request.QueryString["t"])
             {
                 case "refuse":
@@ -24,6 +25,23 @@ public class Events : IHttpHandler
                     break;
                 case "restart":
                     handler.BeforeResumeUploadEvent += e => e.SetResumeFlag(false);
+                    break;
+                case "refusedownload":
+                    handler.BeforeDownloadEvent += e => e.SetCustomError(new CustomError("902", "download refused by the site"));
+                    break;
+                case "afterdownload":
+                    handler.AfterDownloadEvent += e => e.SetCustomError(new CustomError("903", "seen " + e.GetDownloadFileName()[0]));
+                    break;
+                case "stream":
+                    byte[] data = System.Text.Encoding.ASCII.GetBytes("bytes from the site");
+                    handler.ExecuteDownloadEvent += e =>
+                    {
+                        e.SetDownloadFileStream(new System.IO.Stream[] { new System.IO.MemoryStream(data) });
+                        e.SetDownloadFileStreamLength(new long[] { data.Length });
+                    };
+                    break;
+                case "noexe":
+                    handler.settingVo.SetDownloadCheckFileExtension(0, new string[] { "exe" });
                     break;
             }
             handler.Process(context);
