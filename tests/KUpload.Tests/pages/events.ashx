@@ -12,7 +12,8 @@ public class Events : IHttpHandler
         {
             handler.settingVo.SetPhysicalPath(context.Server.MapPath("~/uploads"));
             handler.settingVo.SetDownloadRootPath(context.Server.MapPath("~/uploads"));
-            switch (context.Request.QueryString["t"])
+            string t = context.Request.QueryString["t"];
+            switch (t)
             {
                 case "refuse":
                     handler.BeforeUploadEvent += e => e.SetCustomError(new CustomError("901", "refused by the site"));
@@ -43,6 +44,39 @@ public class Events : IHttpHandler
                 case "noexe":
                     handler.settingVo.SetDownloadCheckFileExtension(0, new string[] { "exe" });
                     break;
+                case "config":
+                    handler.settingVo.SetConfigPhysicalPath(context.Server.MapPath("~/config"));
+                    break;
+                case "cloud":
+                    handler.BeforeUploadEvent += e =>
+                    {
+                        e.SetPresignedUrl("https://storage.test/" + e.GetObjectKey() + "?put");
+                        e.SetTempAccessKeyId("temp-id");
+                        e.SetTempSecretKey("temp-secret");
+                        e.SetSessionToken("temp-token");
+                        e.SetObjectKeyTitleOnly(e.GetObjectKeyTitleOnly() + "-site");
+                    };
+                    handler.AfterUploadEvent += e => e.SetResponseCustomValue(e.GetStatus() + "|" + e.GetFailMessage() + "|" + e.GetObjectKey());
+                    handler.BeforeDownloadEvent += e => e.SetPresignedUrl("https://storage.test/" + e.GetObjectKey() + "?get");
+                    handler.AfterDownloadEvent += e => System.IO.File.WriteAllText(context.Server.MapPath("~/uploads/cloud-" + e.GetObjectKey() + ".txt"), e.GetStatus() + "|" + e.GetFailMessage());
+                    break;
+                case "custom":
+                    handler.CustomRequestEvent += e => e.GetContext().Response.Write("custom reply to " + e.GetContext().Request["who"]);
+                    break;
+                case "log":
+                case "quietlog":
+                    handler.settingVo.SetDebugMode(true, "C", context.Server.MapPath("~/logs"));
+                    if (t == "quietlog")
+                    {
+                        handler.LoggerEvent += e => e.SetLogWriteFlag(false);
+                    }
+                    break;
+                case "api":
+                    handler.settingVo.SetDebugMode(true, "C", context.Server.MapPath("~/logs"));
+                    handler.InitParameter(context);
+                    handler.LogAdd("INFO", "note " + context.Request["note"]);
+                    context.Response.Write(string.Join("|", handler.GetParameterValue("k21")) + "\n" + string.Join("|", handler.GetCustomValue()) + "\n" + handler.GetRequestMode() + "\n" + handler.GetCustomErrorMessage("905", "from the api"));
+                    return;
             }
             handler.Process(context);
         }
