@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Com.Obtarix.KUpload.Util;
 using Xunit;
 
