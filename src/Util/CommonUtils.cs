@@ -221,7 +221,7 @@ namespace Com.Obtarix.KUpload.Util {
 					strFilePath = strFilePath.Insert(aryEdsk1[0], aryEdsk2[4]);
 					strFilePath = strFilePath.Insert(aryEdsk1[1], aryEdsk2[5]);
 					strFilePath = strFilePath.Insert(aryEdsk1[2], aryEdsk2[6]);
-				} else {
+				} else if (strFilePath.Length > 0) {
 					strFilePath = strFilePath.Insert(strFilePath.Length - 1, "$");
 					strFilePath = strFilePath.Insert(0, "#");
 				}

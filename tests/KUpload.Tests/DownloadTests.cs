@@ -188,6 +188,16 @@ namespace KUpload.Tests
         }
 
         [Fact]
+        public void EmptyStatusAndEmptyFolderAnswerAnEmptyOk()
+        {
+            Assert.Equal("<SELRITIX>[OK]</SELRITIX>", host.GetFromPage("handler.ashx?kc=c15&k12=" + Guid.NewGuid().ToString("N")));
+
+            string folder = Path.Combine(host.Uploads, "empty" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Assert.Equal("<SELRITIX>[OK]</SELRITIX>", host.Get("handler.ashx?kc=c25&k45=" + Q(folder)));
+        }
+
+        [Fact]
         public void BeforeDownloadCustomErrorRefusesTheDownload()
         {
             string name = PutFile(".txt", "x");
