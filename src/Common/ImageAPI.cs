@@ -57,7 +57,7 @@ namespace Com.Obtarix.KUpload.Common
                     // When the result must replace the source, the output goes first to a
                     // GUID-named sibling, because the source is still being read while the output
                     // is written.
-                    if (pDeleteSourceFile && string.IsNullOrEmpty(pSuffix))
+                    if (string.IsNullOrEmpty(pSuffix))
                     {
                         // LastIndexOf('.') assumes the path has an extension; CheckImageFormat
                         // above has already required one from ImageFormatList.
@@ -70,8 +70,6 @@ namespace Com.Obtarix.KUpload.Common
                     {
                         int pos = pSourceFileFullPath.LastIndexOf('.');
                         targetFileFullPath = pSourceFileFullPath.Substring(0, pos);
-                        // With no suffix and no deletion, the target path equals the source path,
-                        // so the new image is written over the file while it is still open.
                         targetFileFullPath += pSuffix;
                         targetFileFullPath += pSourceFileFullPath.Substring(pos);
                     }
@@ -795,7 +793,7 @@ namespace Com.Obtarix.KUpload.Common
                     // This follows the same naming rules as MakeThumbnail: a GUID temporary file
                     // when the result replaces the source, otherwise the suffix is added before
                     // the extension.
-                    if (pDeleteSourceFile && string.IsNullOrEmpty(pSuffix))
+                    if (string.IsNullOrEmpty(pSuffix))
                     {
                         int pos = pSourceFileFullPath.LastIndexOf('.');
                         targetFileFullPath = pSourceFileFullPath.Substring(0, pos);

@@ -72,6 +72,15 @@ namespace KUpload.Tests
         }
 
         [Fact]
+        public void MakeThumbnailWithAnEmptySuffixReplacesTheSourceInPlace()
+        {
+            string source = MakeImage("r.png", ImageFormat.Png);
+
+            Assert.Equal(source, ImageApi.MakeThumbnail(source, "", 20, 0, false, 90));
+            Assert.Equal(new Size(20, 15), ImageApi.GetImageSize(source));
+        }
+
+        [Fact]
         public void MakeThumbnailExEnlargesIntoTheTargetFormatAndDeletesTheSource()
         {
             string source = MakeImage("b.bmp", ImageFormat.Bmp);
@@ -203,7 +212,9 @@ namespace KUpload.Tests
             Assert.Equal("2024:05:06 07:08:09", exif.DateTimeOriginal);
             Assert.Equal("1/250", exif.ExposureTime);
             Assert.Equal("200", exif.ISOSpeedRatings);
-            Assert.Equal("", exif.GPSLatitude);
+            // the Interop IFD's ids 1 and 2 come after the GPS tags of the same ids
+            Assert.Equal("N", exif.GPSLatitudeRef);
+            Assert.Equal("37° 30' 15\"", exif.GPSLatitude);
             // the file is not left locked
             File.Delete(photo);
         }

@@ -26,12 +26,16 @@ namespace Com.Obtarix.KUpload.Util.Exif
                 _tags[tag.Id] = tag;
             }
 
+            // An id keeps its first item: libgdiplus lists the Interop IFD's ids 1 and 2 after
+            // the GPS tags of the same ids.
+            Hashtable read = new Hashtable();
             using (Image image = Image.FromFile(fileName))
             {
                 foreach (PropertyItem item in image.PropertyItems)
                 {
-                    if (_tags.ContainsKey(item.Id) && item.Value != null)
+                    if (_tags.ContainsKey(item.Id) && item.Value != null && !read.ContainsKey(item.Id))
                     {
+                        read[item.Id] = true;
                         ((ExifTag)_tags[item.Id]).Value = GetValue(item);
                     }
                 }
