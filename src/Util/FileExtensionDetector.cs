@@ -1646,8 +1646,8 @@ namespace Com.Obtarix.KUpload.Util
 
                 result = is_match(arrResult, arrFirst1);
             }
-            ///  gz          - GZIP Compressed File
-            else if (FileExts.gz.ToString() == sFileExt)
+            ///  gz, tgz     - GZIP Compressed File
+            else if (FileExts.gz.ToString() == sFileExt || FileExts.tgz.ToString() == sFileExt)
             {
                 byte[] arrFirst1 = { 0x1f, 0x8b, 0x08 };
                 arrResult = ArrSliceFormTo(arr, 0, arrFirst1.Length);

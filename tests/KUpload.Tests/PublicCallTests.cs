@@ -91,10 +91,14 @@ namespace KUpload.Tests
             string renamed = Path.Combine(dir, "renamed.zip");
             File.Copy(png, renamed);
             string other = Write("data.xyz", new byte[] { 1, 2, 3 });
+            string tgz = Path.Combine(dir, "real.tgz");
+            using (var gzip = new System.IO.Compression.GZipStream(File.Create(tgz), System.IO.Compression.CompressionMode.Compress))
+                gzip.Write(new byte[512], 0, 512);
 
             FileExtensionDetector detector = new FileExtensionDetector();
             Assert.Equal(1, detector.checkFileExtension(png, null));
             Assert.Equal(1, detector.checkFileExtension(zip, null));
+            Assert.Equal(1, detector.checkFileExtension(tgz, null));
             Assert.Equal(0, detector.checkFileExtension(renamed, null));
             Assert.Equal(-1, detector.checkFileExtension(other, null));
         }
