@@ -10,6 +10,7 @@ public class Handler : IHttpHandler
         {
             handler.settingVo.SetPhysicalPath(context.Server.MapPath("~/uploads"));
             handler.settingVo.SetDownloadRootPath(context.Server.MapPath("~/uploads"));
+            handler.settingVo.SetConfigPhysicalPath(context.Server.MapPath("~/config"));
             handler.Process(context);
         }
     }

@@ -28,14 +28,14 @@ namespace KUpload.Tests
             Directory.CreateDirectory(Path.Combine(host.Web, "config"));
             File.WriteAllText(Path.Combine(host.Web, "config", "site.xml"), "<config><width>500</width></config>");
 
-            Assert.Equal("[OK]<config><width>500</width></config>", Reply.Decode(host.Get("events.ashx?t=config&kc=c21&k14=site.xml")));
+            Assert.Equal("[OK]<config><width>500</width></config>", Reply.Decode(host.Get("handler.ashx?kc=c21&k14=site.xml")));
         }
 
         [Fact]
         public void ConfigXmlErrors()
         {
-            Assert.Equal("[FAIL]004|The config xml file does not exist in that location", Reply.Decode(host.Get("events.ashx?t=config&kc=c21&k14=none.xml")));
-            Assert.Equal("[FAIL]003|Config physical path is null or empty", Reply.Decode(host.Get("handler.ashx?kc=c21&k14=site.xml")));
+            Assert.Equal("[FAIL]004|The config xml file does not exist in that location", Reply.Decode(host.Get("handler.ashx?kc=c21&k14=none.xml")));
+            Assert.Equal("[FAIL]003|Config physical path is null or empty", Reply.Decode(host.Get("handler.ashx?kc=c21")));
         }
 
         [Fact]

@@ -44,9 +44,6 @@ public class Events : IHttpHandler
                 case "noexe":
                     handler.settingVo.SetDownloadCheckFileExtension(0, new string[] { "exe" });
                     break;
-                case "config":
-                    handler.settingVo.SetConfigPhysicalPath(context.Server.MapPath("~/config"));
-                    break;
                 case "cloud":
                     handler.BeforeUploadEvent += e =>
                     {
