@@ -428,6 +428,12 @@ namespace Com.Obtarix.KUpload
             }
             catch (Exception e)
             {
+                // 파라미터를 읽기 전에 실패했으면 빈 파라미터로 오류를 응답한다
+                if (htParameter == null)
+                {
+                    htParameter = new Hashtable();
+                }
+
                 if (requestedRuntime != "html5" && commandMode == "c11")
                 {
                     pContext.Response.StatusCode = 500;
@@ -861,7 +867,14 @@ namespace Com.Obtarix.KUpload
                     {
                         if (cs != null)
                         {
-                            cs.Close();
+                            try
+                            {
+                                cs.Close();
+                            }
+                            catch (Exception)
+                            {
+                                // 복호화에 실패했으면 Close 가 마지막 블록을 다시 처리하다 실패하므로, 아래 스트림은 따로 닫는다
+                            }
                         }
 
                         if (fs != null)
@@ -890,9 +903,10 @@ namespace Com.Obtarix.KUpload
                     }
                     else
                     {
-                        if (File.Exists(pFilePath + ".decrypt"))
+                        String failFilePath = VeltetecUtils.GetNullOrEmpty(pSaveFilePath) ? pFilePath + ".decrypt" : pSaveFilePath;
+                        if (File.Exists(failFilePath))
                         {
-                            File.Delete(pFilePath + ".decrypt");
+                            File.Delete(failFilePath);
                         }
                     }
                 }
@@ -1063,7 +1077,7 @@ namespace Com.Obtarix.KUpload
 
             String viewerActionUrl = (String)htParameter["k35"];
             
-            if (string.IsNullOrEmpty(viewerActionUrl))
+            if (string.IsNullOrEmpty(viewerActionUrl) || !IsWebUrl(viewerActionUrl))
                 viewerActionUrl = request.Path;
 
             String titleBarStyle = (String)htParameter["k36"];
@@ -1230,6 +1244,11 @@ namespace Com.Obtarix.KUpload
 
                     LogExec(LoggerEvent, settingVo, "INFO", "downloadHandlerUrl : " + downloadHandlerUrl);
 
+                    if (!IsWebUrl(downloadHandlerUrl))
+                    {
+                        throw new ArgumentException("Invalid download handler url");
+                    }
+
                     string downloadPath = "";
 
                     downloadPath = downloadHandlerUrl.IndexOf('?') < 0 ? downloadHandlerUrl + "?" : downloadHandlerUrl + "&";
@@ -1246,7 +1265,7 @@ namespace Com.Obtarix.KUpload
                     String htmlDownloadPath = HttpUtility.HtmlEncode(downloadPath);
                     String jsDownloadPath = HttpUtility.JavaScriptStringEncode(downloadPath);
 
-                    if ("bmp,gif,jpeg,jpg,png,tif,tiff".IndexOf(extension) > -1)
+                    if (Array.IndexOf("bmp,gif,jpeg,jpg,png,tif,tiff".Split(','), extension) > -1)
                     {
                         String popUpCloseEvent = "onclick='javascript:window.close();' alt='클릭하면 창이 닫힙니다.' title='클릭하면 창이 닫힙니다.'";
                         
@@ -1536,6 +1555,14 @@ namespace Com.Obtarix.KUpload
                     LogExec(LoggerEvent, settingVo, "ERROR", "Viewer Error - " + e.StackTrace + " - " + e.Message);
                 }
             }
+        }
+
+        /// <summary>
+        /// 뷰어 페이지에 넣을 주소가 http(s) 또는 상대 주소인지 확인 (스크립트 주소 차단)
+        /// </summary>
+        private static bool IsWebUrl(String pUrl)
+        {
+            return pUrl != null && Regex.IsMatch(pUrl, @"^(https?:|[^:]*([/?#]|\z))", RegexOptions.IgnoreCase);
         }
 
         #endregion

@@ -98,7 +98,10 @@ namespace Com.Obtarix.KUpload.Cloud
 						}
 						else if (text4 == "2")
 						{
-							text2 = text5 + StaticVariables.strFormfeed + eventVo.GetTempAccessKeyId() + StaticVariables.strFormfeed + eventVo.GetTempSecretKey() + StaticVariables.strFormfeed + eventVo.GetSessionToken();
+							string text8 = Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(eventVo.GetTempAccessKeyId()) ? settingVo.GetCloudAccessKeyId() : eventVo.GetTempAccessKeyId();
+							string text9 = Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(eventVo.GetTempSecretKey()) ? settingVo.GetCloudSecretKey() : eventVo.GetTempSecretKey();
+							string text10 = Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(eventVo.GetSessionToken()) ? settingVo.GetCloudSessionToken() : eventVo.GetSessionToken();
+							text2 = text5 + StaticVariables.strFormfeed + text8 + StaticVariables.strFormfeed + text9 + StaticVariables.strFormfeed + text10;
 						}
 						else if (text4 == "3")
 						{

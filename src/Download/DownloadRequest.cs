@@ -186,6 +186,11 @@ namespace Com.Obtarix.KUpload.Download
                         strDownloadFileName = GetHeaderFileName(hcContext, strDownloadFileName);
                     }
 
+                    if (!VeltetecUtils.GetNullOrEmpty(strId) && (strId.IndexOfAny(Path.GetInvalidFileNameChars()) > -1 || strId.Contains("..")))
+                    {
+                        throw new ArgumentException("Invalid download id");
+                    }
+
                     // ZIP 파일을 디렉토리로 생성
                     String strZipFilePath = strTempPath + StaticVariables.cPathChar.ToString() + strId + StaticVariables.cPathChar.ToString() + strId + ".zip";
 

@@ -233,7 +233,7 @@ namespace Com.Obtarix.KUpload.Download
                         if (!bExecuteFileStreamExist && isDownloadFileStream != null && isDownloadFileStream.Length > 0)
                         {
                             bExecuteFilesExist = true;
-                            if (iDownloadFilePathLength > 1)
+                            if (iDownloadFilePathLength == 1)
                             {
                                 isDownloadFileStream[0].Close();
                             }

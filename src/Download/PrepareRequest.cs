@@ -198,7 +198,7 @@ namespace Com.Obtarix.KUpload.Download
 
 									if(!VeltetecUtils.GetNullOrEmpty(strCompressionRate))
 									{
-										dblCompressionRate = Convert.ToInt64(strCompressionRate);
+										dblCompressionRate = Convert.ToDouble(strCompressionRate);
 									}
 
 									byte[] byteArray = new Byte[StaticVariables.iBufferSizeCompressRate];
@@ -482,7 +482,7 @@ namespace Com.Obtarix.KUpload.Download
 						
 					    if(!VeltetecUtils.GetNullOrEmpty(strCompressionRate))
 					    {
-						    dblCompressionRate = Convert.ToInt64(strCompressionRate);
+						    dblCompressionRate = Convert.ToDouble(strCompressionRate);
 					    }
 
 					    if(GetCompressRateValue(this.eLoggerEvent, this.hcContext, this.settingVo, strUserCompression, strFilePath, null, longFileSizeTotal) >= dblCompressionRate)

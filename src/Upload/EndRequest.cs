@@ -61,7 +61,7 @@ namespace Com.Obtarix.KUpload.Upload
                 }
 
                 String strNewFileLocation = FileLocationInfoReadWrite(settingVo, "R", k12, "");
-                String strOriginalFileName = strNewFileLocation.Split(StaticVariables.strVertical)[1];
+                String strOriginalFileName = (strNewFileLocation + StaticVariables.strVertical).Split(StaticVariables.strVertical)[1];
 				strNewFileLocation = strNewFileLocation.Split(StaticVariables.strVertical)[0];
 
                 if (String.IsNullOrEmpty(strNewFileLocation) || !System.IO.File.Exists(strNewFileLocation))

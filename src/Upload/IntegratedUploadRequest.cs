@@ -137,10 +137,6 @@ namespace Com.Obtarix.KUpload.Upload {
 					}
 				}
 
-				if ( strExistFile == "1" && !bolExecSkipFlag ) {
-					File.Delete( strNewFileLocation );
-				}
-
 				if ( CustError == null ) {
 					string strCheckFilePath = CheckFilePath( eLoggerEvent, settingVo, strNewFileLocation );
 					if ( !VeltetecUtils.GetNullOrEmpty( strCheckFilePath ) ) {
@@ -173,6 +169,10 @@ namespace Com.Obtarix.KUpload.Upload {
 					return;
 				}
 
+				if ( strExistFile == "1" && !bolExecSkipFlag ) {
+					File.Delete( strNewFileLocation );
+				}
+
 				if ( strExistFile != "1" || !bolExecSkipFlag ) {
 					string strFolderLocation = strNewFileLocation.Substring( 0, strNewFileLocation.LastIndexOf( chrServerPathSeparate ) );
 					if ( !Directory.Exists( strFolderLocation ) ) {
@@ -182,7 +182,7 @@ namespace Com.Obtarix.KUpload.Upload {
 					if ( !Directory.Exists( strFolderLocation ) ) {
 						LogExec( eLoggerEvent, settingVo, "ERROR", "Not found directory on server - NewFolderLocation : " + strFolderLocation );
 						hcContext.Response.Clear();
-						hcContext.Response.Write( "<SELRITIX>[FAIL]" + GetEncryptStringCommon( "error|008|Not found directory on server", ( string ) htParameter[ "secureMode" ], ( string ) htParameter[ "secureKey" ] ) + "</SELRITIX>" );
+						hcContext.Response.Write( "<SELRITIX>[FAIL]" + GetEncryptStringCommon( "008|Not found directory on server", ( string ) htParameter[ "secureMode" ], ( string ) htParameter[ "secureKey" ] ) + "</SELRITIX>" );
 						return;
 					}
 

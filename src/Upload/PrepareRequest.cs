@@ -114,7 +114,7 @@ namespace Com.Obtarix.KUpload.Upload
 
                 if (!(strResumeFlag == "1" && strFileIndex != string.Empty && strFileIndex == "1"))
                 {
-                    FileInfo finfo = new FileInfo(strLogTempDir);
+                    DirectoryInfo finfo = new DirectoryInfo(strLogTempDir);
 
                     while (finfo.Exists == true)
                     {
@@ -124,7 +124,7 @@ namespace Com.Obtarix.KUpload.Upload
 
                         strLogTempDir = strTempPath + cPathChar + strTempFolderGuid + cPathChar;
 
-                        finfo = new FileInfo(strLogTempDir);
+                        finfo = new DirectoryInfo(strLogTempDir);
                     }
                 }
 
@@ -407,7 +407,7 @@ namespace Com.Obtarix.KUpload.Upload
                         CommonUtils.LogExec(this.eLoggerEvent, this.settingVo, "ERROR", "Not found directory on server - NewFolderLocation : " + strNewFolderLocation);
 
                         this.hcContext.Response.Clear();
-                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon("error|008|Not found directory on server", (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
+                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon("008|Not found directory on server", (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
 
                         return;
                     }

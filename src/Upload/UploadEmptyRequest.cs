@@ -273,7 +273,7 @@ namespace Com.Obtarix.KUpload.Upload
 						LogExec(eLoggerEvent, settingVo, "ERROR", "Not found directory on server - NewFolderLocation : " + strNewFolderLocation);
 
 						hcContext.Response.Clear();
-						hcContext.Response.Write("<SELRITIX>[FAIL]" + GetEncryptStringCommon("error|008|Not found directory on server", (String)htParameter["secureMode"], (String)htParameter["secureKey"]) + "</SELRITIX>");
+						hcContext.Response.Write("<SELRITIX>[FAIL]" + GetEncryptStringCommon("008|Not found directory on server", (String)htParameter["secureMode"], (String)htParameter["secureKey"]) + "</SELRITIX>");
 						return;
 					}
 
