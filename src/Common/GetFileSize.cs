@@ -89,6 +89,10 @@ namespace Com.Obtarix.KUpload.Common
                         if (File.Exists(strFilePath[iPathLen]))
                         {//물리적 경로 일 경우
                             LogExec(this.eLoggerEvent, this.settingVo, "INFO", "Physical Path - " + strFilePath[iPathLen]);
+                            if (WriteNotAllowedDirectory(strFilePath[iPathLen]))
+                            {
+                                return;
+                            }
                             FileInfo oFi = new FileInfo(strFilePath[iPathLen]);
                             strFileSize += oFi.Length.ToString();
                             if (iPathLen != iPathLength - 1)
@@ -119,6 +123,10 @@ namespace Com.Obtarix.KUpload.Common
                             LogExec(this.eLoggerEvent, this.settingVo, "INFO", "Virtual Path After : " + strPath);
                             if (File.Exists(strPath))
                             {
+                                if (WriteNotAllowedDirectory(strPath))
+                                {
+                                    return;
+                                }
                                 FileInfo oFi = new FileInfo(strPath);
                                 strFileSize += oFi.Length.ToString();
                                 if (iPathLen != iPathLength - 1)
@@ -194,8 +202,16 @@ namespace Com.Obtarix.KUpload.Common
                                     oWrWebResponse.Close();
                                 }
                             } //다른서버 확인 끝
+                            else if (iPathLen != iPathLength - 1)
+                            {
+                                strFileSize += StaticVariables.strFormfeed;
+                            }
                         }
                     } //Not Null
+                    else if (iPathLen != iPathLength - 1)
+                    {
+                        strFileSize += StaticVariables.strFormfeed;
+                    }
                 } //for 문
             } //파일 패스가 있는 경우
             if (!VeltetecUtils.GetNullOrEmpty(strFileSize)) //구하여진 걸 돌려주기
@@ -211,7 +227,20 @@ namespace Com.Obtarix.KUpload.Common
             }            
         }
 
-
+        /// <summary>
+        /// 다운로드 허용 디렉토리 밖의 파일이면 폴더 조회(GetFileInfoInFolder)처럼 실패를 응답하고 true 를 돌려줍니다.
+        /// </summary>
+        private bool WriteNotAllowedDirectory(string pFilePath)
+        {
+            string strAllowResult = AllowDirectoryPathCheck(this.eLoggerEvent, this.settingVo, pFilePath, "D");
+            if (VeltetecUtils.GetNullOrEmpty(strAllowResult))
+            {
+                return false;
+            }
+            hcContext.Response.Clear();
+            hcContext.Response.Write(GetResponseString(hcContext, htParameter, "<SELRITIX>[FAIL]" + GetEncryptStringCommon(strAllowResult, (string)htParameter["secureMode"], (string)htParameter["secureKey"]) + "</SELRITIX>"));
+            return true;
+        }
     }
 
 }

@@ -44,7 +44,13 @@ namespace Com.Obtarix.KUpload.Common
                     bmpEmptyImage.Save(fsEmptyFileStream, ImageFormat.Jpeg);
                     bmpEmptyImage.Dispose();
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    // 만들다 실패한 파일을 남기면 다음 요청에서 다시 만들지 않으므로 지운다
+                    fsEmptyFileStream.Close();
+                    File.Delete(emptyImage);
+                    CommonUtils.LogExec(eLoggerEvent, settingVo, "ERROR", "EmptyImage Exception : " + ex.ToString());
+                }
                 finally
                 {
                     fsEmptyFileStream.Close();

@@ -699,6 +699,10 @@ namespace Com.Obtarix.KUpload.Common
                             // margins.
                             g.DrawString(text, fnt, brush, new PointF((float)pHMargin, (float)pVMargin), drawFormat);
                         }
+
+                        drawFormat.Dispose();
+                        brush.Dispose();
+                        fnt.Dispose();
                     }
 
                     g.Dispose();
@@ -1456,7 +1460,7 @@ namespace Com.Obtarix.KUpload.Common
                         Bitmap bmpCrop = new Bitmap(newWidth, newHeight);
                         // Drawing at the negative offset shifts the wanted region to the origin of
                         // the smaller bitmap, and everything outside it is clipped.
-                        System.Drawing.Graphics.FromImage(bmpCrop).DrawImage(bmpOriginal, -newX, -newY);
+                        using (System.Drawing.Graphics gCrop = System.Drawing.Graphics.FromImage(bmpCrop)) gCrop.DrawImage(bmpOriginal, -newX, -newY);
                         bmpOriginal.Dispose();
  
                         if (pConvertFormat.ToLower().Equals("png"))

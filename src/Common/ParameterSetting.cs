@@ -54,6 +54,10 @@ namespace Com.Obtarix.KUpload.Common
             string[] formKeys = hcContext.Request.Form.AllKeys;
             for (int i = 0, formKeysLength = formKeys.Length; i < formKeysLength; i++)
             {
+                if (htParameter.ContainsKey(formKeys[i]))
+                {
+                    continue; // 쿼리와 폼에 같은 이름이 있으면 HttpRequest[name] 처럼 쿼리 값을 쓴다
+                }
                 string[] values = hcContext.Request.Form.GetValues(formKeys[i]);
                 if (values.Length == 1)
                 {
@@ -85,6 +89,10 @@ namespace Com.Obtarix.KUpload.Common
             string[] formKeys = hcContext.Request.Form.AllKeys;
             for (int i = 0, formKeysLength = formKeys.Length; i < formKeysLength; i++)
             {
+                if (htParameter.ContainsKey(formKeys[i]))
+                {
+                    continue; // 쿼리와 폼에 같은 이름이 있으면 HttpRequest[name] 처럼 쿼리 값을 쓴다
+                }
                 string[] values = hcContext.Request.Form.GetValues(formKeys[i]);
                 if (values.Length == 1)
                 {
@@ -213,7 +221,7 @@ namespace Com.Obtarix.KUpload.Common
                                             else
                                             {
                                                 string[] orgValues = (string[])htParameter[k];
-                                                htParameter["[C]" + k] = orgValues;
+                                                htParameter["[C]" + k] = orgValues.Clone();
 
                                                 for (int l = orgValues.Length, p = 0; p < l; p++)
                                                 {

@@ -256,6 +256,7 @@ namespace Com.Obtarix.KUpload.Util {
 						memory.Close();
 					}
 				} catch (Exception) {
+					strFilePath = ""; // 암호화하지 못한 평문은 내보내지 않는다
 				}
 				strFilePath = "_" + strFilePath;
 			}
@@ -290,9 +291,9 @@ namespace Com.Obtarix.KUpload.Util {
             }
 			else if (pDecryptMode == "2" || pDecryptMode == "4") {
 				try {
-					string sKey = StaticVariables.strServerVersion.Substring(0, 15);
+					string sKey = StaticVariables.strServerVersion.Substring(0, 14);
 					if (!String.IsNullOrEmpty(pSecureKey)) {
-						sKey = pSecureKey.Substring(0, 15);
+						sKey = pSecureKey.Substring(0, 14);
 					}
 
 					byte[] keyArr = new byte[StaticVariables.iCipherKeySize128];
@@ -838,7 +839,7 @@ namespace Com.Obtarix.KUpload.Util {
 					}
 
 					if (!VeltetecUtils.GetNullOrEmpty(sRange)) {
-						req.AddRange(Convert.ToInt32(startPosition));
+						req.AddRange(startPosition);
 					}
 
 					req.UserAgent = "RAONKDEXT5" + Guid.NewGuid().ToString();
@@ -1329,9 +1330,9 @@ namespace Com.Obtarix.KUpload.Util {
 					oEncode = Encoding.GetEncoding(1201);
 				} else if ((fileByte[0] & 0xFF) == 0xFF && (fileByte[1] & 0xFF) == 0xFE) {
 					oEncode = Encoding.GetEncoding(1200);
-				} else if ((fileByte[0] & 0xFF) == 0x00 && (fileByte[1] & 0xFF) == 0x00 && (fileByte[0] & 0xFF) == 0xFE && (fileByte[1] & 0xFF) == 0xFF) {
+				} else if ((fileByte[0] & 0xFF) == 0x00 && (fileByte[1] & 0xFF) == 0x00 && (fileByte[2] & 0xFF) == 0xFE && (fileByte[3] & 0xFF) == 0xFF) {
 					oEncode = Encoding.GetEncoding(12001);
-				} else if ((fileByte[0] & 0xFF) == 0xFF && (fileByte[1] & 0xFF) == 0xFE && (fileByte[0] & 0xFF) == 0x00 && (fileByte[1] & 0xFF) == 0x00) {
+				} else if ((fileByte[0] & 0xFF) == 0xFF && (fileByte[1] & 0xFF) == 0xFE && (fileByte[2] & 0xFF) == 0x00 && (fileByte[3] & 0xFF) == 0x00) {
 					oEncode = Encoding.GetEncoding(12000);
 				} else {
                     fs.Close();
@@ -1569,7 +1570,14 @@ namespace Com.Obtarix.KUpload.Util {
                     }
 				}
 				zip.Comment = "This zip was created from K Upload.";
-				zip.Save (tempPath);
+				try {
+					zip.Save (tempPath);
+				} finally {
+					// 항목에 넘긴 파일, 응답, 이벤트 스트림은 ZipFile 이 닫지 않는다
+					foreach (ZipEntry entry in zip.Entries) {
+						entry.InputStream.Close ();
+					}
+				}
 			}
 
 			FileInfo z = new FileInfo (tempPath);
@@ -1819,6 +1827,11 @@ namespace Com.Obtarix.KUpload.Util {
 				}
 			} finally {
 				oResponse.Flush ();
+				foreach (Stream stream in arrFs) {
+					if (stream != null) {
+						stream.Close ();
+					}
+				}
 				if (sRuntime == "html5") {
 					if (!VeltetecUtils.GetNullOrEmpty (sPFileUploadWork)) {
 						if (VeltetecUtils.GetNullOrEmpty (sPFileUploadWorkzip) || sPFileUploadWorkzip != "0") {
@@ -2087,7 +2100,9 @@ namespace Com.Obtarix.KUpload.Util {
                     if (pFileByte == null) {
                         byte[] buffer = new byte[iLimitSize];
                         int bufferLength = iLimitSize;
-                        fs.Seek((fileLength - iLimitSize) / 2, SeekOrigin.Begin);
+                        if (fs.CanSeek) {
+                            fs.Seek((fileLength - iLimitSize) / 2, SeekOrigin.Begin);
+                        }
                         fs.Read(buffer, 0, bufferLength);
                         if (pCompressMode == "1") {
                             baCompress = CompressByteArrayDeflate(pLoggerEvent, pSettingVo, buffer);
@@ -2472,8 +2487,9 @@ namespace Com.Obtarix.KUpload.Util {
                 bool bExist = false;
                 for (int i = 0, iAllowDirectoryPathListUploadLength = aryAllowDirectoryPathListUpload.Length; i < iAllowDirectoryPathListUploadLength; i++) {
 					char cPathChar = Path.DirectorySeparatorChar;
-                    string sAllowPath = new FileInfo(aryAllowDirectoryPathListUpload[i]).FullName;
-                    if (new FileInfo(pFilePath).FullName.StartsWith(sAllowPath)) {
+                    string sAllowPath = new FileInfo(aryAllowDirectoryPathListUpload[i]).FullName.TrimEnd(cPathChar);
+                    string sFilePath = new FileInfo(pFilePath).FullName;
+                    if (sFilePath == sAllowPath || sFilePath.StartsWith(sAllowPath + cPathChar)) {
                         bExist = true;
                         break;
                     }
@@ -2538,7 +2554,9 @@ namespace Com.Obtarix.KUpload.Util {
                 bool bExist = false;
                 for (int i = 0, iAllowDirectoryPathListUploadLength = aryAllowExternalDownloadUrlList.Length; i < iAllowDirectoryPathListUploadLength; i++) {
                     string sUrl = aryAllowExternalDownloadUrlList[i].ToLower();
-                    if(pUrl.ToLower().StartsWith(sUrl)) {
+                    string sRequestUrl = pUrl.ToLower();
+                    // 허용 주소 뒤가 경로, 쿼리, 조각으로 이어질 때만 같은 호스트로 본다 (a.com 이 a.com.b.net 을 허용하지 않도록)
+                    if (sRequestUrl.StartsWith(sUrl) && (sUrl.EndsWith("/") || sRequestUrl.Length == sUrl.Length || "/?#".IndexOf(sRequestUrl[sUrl.Length]) > -1)) {
                     	bExist = true;
                         break;
                     }

@@ -1555,7 +1555,13 @@ namespace Com.Obtarix.KUpload.Util
             for (int nIndex = 10; nIndex < Enum.GetNames(typeof(FileExts)).Length; nIndex++)
             {
                 FileExts enumType = (FileExts)nIndex;
-                // A file claiming a text extension passes only if no binary signature check
+                // com is skipped: its one-byte opcodes (E8, E9, EB) are also UTF-8 lead bytes of
+                // Hangul and CJK characters, so it would reject such a text file.
+                if (enumType == FileExts.com)
+                {
+                    continue;
+                }
+                // A file claiming a text extension passes only if no other binary signature check
                 // answers 1. Any single match marks it as some other format. This costs one or
                 // more file opens per enum member.
                 int nRes = checkFileExtension(sFilePath, enumType.ToString());
