@@ -133,6 +133,16 @@ namespace KUpload.Tests
         }
 
         [Fact]
+        public void IntegratedDownloadZipsTheStreamsOfTheBeforeHandler()
+        {
+            string guid = Guid.NewGuid().ToString("N");
+            host.Fetch("events.ashx?t=streams&kc=c11&k100=1&k05=1&k12=" + guid + "&k30=a&k30=b&k31=one.txt&k31=two.txt");
+
+            string zip = Path.Combine(host.Uploads, "raonktemp", guid, guid + ".zip");
+            Assert.Equal(new[] { "one.txt=1", "two.txt=2" }, ZipEntries(File.ReadAllBytes(zip)));
+        }
+
+        [Fact]
         public void EndFiresTheAfterDownloadEvent()
         {
             Assert.Equal("[FAIL]903|seen x.txt", Reply.Decode(host.Get("events.ashx?t=afterdownload&kc=c12&k26=/x.txt&k31=x.txt")));
@@ -168,6 +178,19 @@ namespace KUpload.Tests
         {
             string a = PutFile(".txt", "123"), b = PutFile(".txt", "12345");
             Assert.Equal("[OK]3" + StaticVariables.strFormfeed + "5", Reply.Decode(host.Get("handler.ashx?kc=c22&k30=" + Q(ServerPath(a)) + "&k30=" + Q(ServerPath(b)))));
+        }
+
+        [Fact]
+        public void FileSizesKeepTheirPlacesAfterAMissingFile()
+        {
+            string b = PutFile(".txt", "12345");
+            Assert.Equal("[OK]" + StaticVariables.strFormfeed + "5", Reply.Decode(host.Get("events.ashx?t=noexternal&kc=c22&k30=" + Q(ServerPath("missing.txt")) + "&k30=" + Q(ServerPath(b)))));
+        }
+
+        [Fact]
+        public void FileSizeOutsideTheAllowedFolderFailsWith026()
+        {
+            Assert.Equal("[FAIL]026|It is not a downloadable / openable path.", Reply.Decode(host.Get("events.ashx?t=allowed&kc=c22&k30=" + Q(ServerPath(PutFile(".txt", "123"))))));
         }
 
         [Fact]

@@ -30,5 +30,12 @@ namespace KUpload.Tests
         {
             Assert.Equal("[FAIL]002|Wrong command value", Reply.Decode(host.Get("handler.ashx?kc=c99")));
         }
+
+        [Fact]
+        public void Mode2ParametersAndReplyShareOneKey()
+        {
+            string k01 = Reply.Encode("kc" + StaticVariables.strFormfeed + "c99", "2").TrimStart('_');
+            Assert.Equal("[FAIL]002|Wrong command value", Reply.Decode(host.Get("handler.ashx?k01=" + System.Uri.EscapeDataString(k01)), "2"));
+        }
     }
 }

@@ -134,16 +134,16 @@ namespace KUpload.Tests
     public class Reply : CommonUtils
     {
         /// <summary>"[OK]" or "[FAIL]" followed by the decoded rest of a &lt;SELRITIX&gt; reply.</summary>
-        public static string Decode(string reply)
+        public static string Decode(string reply, string mode = "1")
         {
-            Match m = Regex.Match(reply, @"<SELRITIX>(\[OK\]|\[FAIL\])(.*)</SELRITIX>", RegexOptions.Singleline);
+            Match m = Regex.Match(reply, @"<SELRITIX>(\[OK\]|\[FAIL\])_?(.*)</SELRITIX>", RegexOptions.Singleline);
             Assert.True(m.Success, "not a SELRITIX reply: " + reply);
-            return m.Groups[1].Value + (m.Groups[2].Value == "" ? "" : GetDecryptStringCommon(m.Groups[2].Value, "1", null));
+            return m.Groups[1].Value + (m.Groups[2].Value == "" ? "" : GetDecryptStringCommon(m.Groups[2].Value, mode, null));
         }
 
-        public static string Encode(string text)
+        public static string Encode(string text, string mode = "1")
         {
-            return GetEncryptStringCommon(text, "1", null);
+            return GetEncryptStringCommon(text, mode, null);
         }
 
         /// <summary>Packs parameters as the client does in k00: key\fvalue pairs joined by \v.</summary>

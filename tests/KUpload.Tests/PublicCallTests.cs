@@ -91,6 +91,7 @@ namespace KUpload.Tests
             string renamed = Path.Combine(dir, "renamed.zip");
             File.Copy(png, renamed);
             string other = Write("data.xyz", new byte[] { 1, 2, 3 });
+            string hangul = Write("hangul.txt", Encoding.UTF8.GetBytes("나라의 말씀이 중국과 달라"));
             string tgz = Path.Combine(dir, "real.tgz");
             using (var gzip = new System.IO.Compression.GZipStream(File.Create(tgz), System.IO.Compression.CompressionMode.Compress))
                 gzip.Write(new byte[512], 0, 512);
@@ -101,6 +102,7 @@ namespace KUpload.Tests
             Assert.Equal(1, detector.checkFileExtension(tgz, null));
             Assert.Equal(0, detector.checkFileExtension(renamed, null));
             Assert.Equal(-1, detector.checkFileExtension(other, null));
+            Assert.Equal(-1, detector.checkFileExtension(hangul, null));
         }
     }
 }

@@ -29,6 +29,9 @@ namespace KUpload.Tests
             File.WriteAllText(Path.Combine(host.Web, "config", "site.xml"), "<config><width>500</width></config>");
 
             Assert.Equal("[OK]<config><width>500</width></config>", Reply.Decode(host.Get("handler.ashx?kc=c21&k14=site.xml")));
+            // the same name in the query and the form: the query's value counts
+            FormUrlEncodedContent form = new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("k14", "none.xml") });
+            Assert.Equal("[OK]<config><width>500</width></config>", Reply.Decode(host.Post("handler.ashx?kc=c21&k14=site.xml", form)));
         }
 
         [Fact]
@@ -58,6 +61,15 @@ namespace KUpload.Tests
         {
             string reply = host.Get("events.ashx?t=cloud&kc=c70&k14=report.pdf&kg00=" + method + "&kg01=" + Q("docs/report.pdf") + "&kg02=1000&kg03=" + sent);
             Assert.Equal("[OK]" + expected, Reply.Decode(reply));
+        }
+
+        [Theory]
+        [InlineData("0")]
+        [InlineData("100")]
+        public void CloudAuthMethod2WithoutTemporaryKeysAnswersTheSiteKeys(string sent)
+        {
+            string reply = host.Get("events.ashx?t=sitekeys&kc=c70&k14=report.pdf&kg00=2&kg01=" + Q("docs/report.pdf") + "&kg02=1000&kg03=" + sent);
+            Assert.Equal("[OK]docs/report.pdf\fsite-id\fsite-secret\fsite-token", Reply.Decode(reply));
         }
 
         [Fact]

@@ -109,6 +109,17 @@ namespace KUpload.Tests
         }
 
         [Fact]
+        public void RefusedIntegratedUploadLeavesTheFileOfThatName()
+        {
+            string name = NewName(".exe");
+            File.WriteAllText(Path.Combine(host.Uploads, name), "kept");
+            string reply = host.PostMultipart("events.ashx?t=noexe", RandomBytes(10), "kc", "c02", "k100", "1", "k12", Guid.NewGuid().ToString("N"), "k14", name, "k17", "");
+
+            Assert.StartsWith("[FAIL]024|", Reply.Decode(reply));
+            Assert.Equal("kept", File.ReadAllText(Path.Combine(host.Uploads, name)));
+        }
+
+        [Fact]
         public void EmptyFolderAppearsUnderK17AndK18()
         {
             string name = NewName("");
@@ -122,6 +133,13 @@ namespace KUpload.Tests
             string name = NewName(".txt");
             Assert.StartsWith("[OK]" + name + ":", Reply.Decode(host.Get("handler.ashx?kc=c05&k14=" + name + "&k17=a/b&k18=c")));
             Assert.Equal(0, new FileInfo(Path.Combine(host.Uploads, "a", "b", "c", name)).Length);
+        }
+
+        [Fact]
+        public void OnlyTheAllowedFolderTakesUploads()
+        {
+            Assert.StartsWith("[OK]", Reply.Decode(host.Get("events.ashx?t=allowed&kc=c05&k14=" + NewName(".txt") + "&k17=allowed")));
+            Assert.Equal("[FAIL]025|This is not an uploadable path.", Reply.Decode(host.Get("events.ashx?t=allowed&kc=c05&k14=" + NewName(".txt") + "&k17=allowed2")));
         }
 
         [Fact]

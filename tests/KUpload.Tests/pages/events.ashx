@@ -43,6 +43,17 @@ public class Events : IHttpHandler
                     break;
                 case "noexe":
                     handler.settingVo.SetDownloadCheckFileExtension(0, new string[] { "exe" });
+                    handler.settingVo.SetUploadCheckFileExtension(0, new string[] { "exe" });
+                    break;
+                case "noexternal":
+                    handler.settingVo.SetUseExternalDownload(false);
+                    break;
+                case "allowed":
+                    handler.settingVo.SetAllowUploadDirectoryPath(new string[] { context.Server.MapPath("~/uploads/allowed") });
+                    handler.settingVo.SetAllowDownloadDirectoryPath(new string[] { context.Server.MapPath("~/uploads/allowed") });
+                    break;
+                case "streams":
+                    handler.BeforeDownloadEvent += e => e.SetDownloadFileStream(new System.IO.Stream[] { new System.IO.MemoryStream(new byte[] { 49 }), new System.IO.MemoryStream(new byte[] { 50 }) });
                     break;
                 case "cloud":
                     handler.BeforeUploadEvent += e =>
@@ -56,6 +67,14 @@ public class Events : IHttpHandler
                     handler.AfterUploadEvent += e => e.SetResponseCustomValue(e.GetStatus() + "|" + e.GetFailMessage() + "|" + e.GetObjectKey());
                     handler.BeforeDownloadEvent += e => e.SetPresignedUrl("https://storage.test/" + e.GetObjectKey() + "?get");
                     handler.AfterDownloadEvent += e => System.IO.File.WriteAllText(context.Server.MapPath("~/uploads/cloud-" + e.GetObjectKey() + ".txt"), e.GetStatus() + "|" + e.GetFailMessage());
+                    break;
+                case "sitekeys":
+                    System.Collections.Hashtable cloud = new System.Collections.Hashtable();
+                    cloud["CloudAccessKeyId"] = "site-id";
+                    cloud["CloudSecretKey"] = "site-secret";
+                    cloud["CloudSessionToken"] = "site-token";
+                    handler.settingVo.SetCloudInfo(cloud);
+                    handler.BeforeUploadEvent += e => e.SetCustomValue("no temporary keys");
                     break;
                 case "custom":
                     handler.CustomRequestEvent += e => e.GetContext().Response.Write("custom reply to " + e.GetContext().Request["who"]);
