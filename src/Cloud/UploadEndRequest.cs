@@ -1,3 +1,4 @@
+using Com.Obtarix.Util;
 using Com.Obtarix.KUpload.Util;
 using System;
 using System.Collections;
@@ -28,69 +29,68 @@ namespace Com.Obtarix.KUpload.Cloud
 
 		public void Run()
 		{
-			string text = (string)htParameter["k14"];
+			string fileName = (string)htParameter["k14"];
 			LogExec(eLoggerEvent, settingVo, "INFO", "End Start");
-			string text2 = string.Empty;
+			string responseMessage = string.Empty;
 			if (eAfterUploadEvent != null)
 			{
 				try
 				{
-					string text3 = (string)htParameter["k21"];
-					if (text3 == null)
+					string customValue = (string)htParameter["k21"];
+					if (customValue == null)
 					{
-						text3 = "";
+						customValue = "";
 					}
-					string fileExtension = Com.Obtarix.Util.VeltetecUtils.GetFileExtension(text);
-					string text4 = (string)htParameter["kg01"];
-					string text5 = (string)htParameter["kg02"];
-					string text6 = (string)htParameter["kg03"];
-					string text7 = (string)htParameter["kg05"];
-					string text8 = "";
-					if (text7 != null && text7 != "0")
+					string fileExtension = VeltetecUtils.GetFileExtension(fileName);
+					string strCloudObjectKey = (string)htParameter["kg01"];
+					string strCloudFileSize = (string)htParameter["kg02"];
+					string strCloudSentFileSize = (string)htParameter["kg03"];
+					string strCloudUploadState = (string)htParameter["kg05"];
+					string failMessage = "";
+					if (strCloudUploadState != null && strCloudUploadState != "0")
 					{
-						string[] array = text7.Split(StaticVariables.strBackspace);
-						if (array.Length == 2)
+						string[] splitCloudList = strCloudUploadState.Split(StaticVariables.strBackspace);
+						if (splitCloudList.Length == 2)
 						{
-							text7 = array[0];
-							text8 = array[1];
+							strCloudUploadState = splitCloudList[0];
+							failMessage = splitCloudList[1];
 						}
 					}
 					EventVo eventVo = new EventVo();
 					eventVo.SetContext(hcContext);
-					eventVo.SetOriginalFileName(text);
-					eventVo.SetObjectKey(text4);
+					eventVo.SetOriginalFileName(fileName);
+					eventVo.SetObjectKey(strCloudObjectKey);
 					eventVo.SetFileExtension(fileExtension);
-					eventVo.SetFileSize(text5);
-					eventVo.SetSentFileSize(text6);
-					eventVo.SetCustomValue(text3);
-					eventVo.SetStatus(text7);
-					eventVo.SetFailMessage(text8);
+					eventVo.SetFileSize(strCloudFileSize);
+					eventVo.SetSentFileSize(strCloudSentFileSize);
+					eventVo.SetCustomValue(customValue);
+					eventVo.SetStatus(strCloudUploadState);
+					eventVo.SetFailMessage(failMessage);
 					eventVo.SetCustomObject(settingVo.GetCustomObject());
 					eAfterUploadEvent(eventVo);
-					text2 = eventVo.GetResponseCustomValue();
+					responseMessage = eventVo.GetResponseCustomValue();
 				}
 				catch (Exception ex)
 				{
 					LogExec(eLoggerEvent, settingVo, "ERROR", "AfterUploadEvent Exception : " + ex.ToString());
-					string text9 = "100|AfterUploadEvent Exception : " + ex.Message;
-					text9 = "[FAIL]" + CommonUtils.GetEncryptStringCommon(text9, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
+					string errorMessage = "100|AfterUploadEvent Exception : " + ex.Message;
+					errorMessage = "[FAIL]" + CommonUtils.GetEncryptStringCommon(errorMessage, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
 					hcContext.Response.Clear();
-					hcContext.Response.Write("<SELRITIX>" + text9 + "</SELRITIX>");
+					hcContext.Response.Write("<SELRITIX>" + errorMessage + "</SELRITIX>");
 					return;
 				}
 			}
-			string text10 = text2;
-			if (Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(text10))
+			if (VeltetecUtils.GetNullOrEmpty(responseMessage))
 			{
-				text10 = "[OK]";
+				responseMessage = "[OK]";
 			}
 			else
 			{
-				text10 = "[OK]" + CommonUtils.GetEncryptStringCommon(text10, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
+				responseMessage = "[OK]" + CommonUtils.GetEncryptStringCommon(responseMessage, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
 			}
 			LogExec(eLoggerEvent, settingVo, "INFO", "File upload OK");
 			hcContext.Response.Clear();
-			hcContext.Response.Write("<SELRITIX>" + text10 + "</SELRITIX>");
+			hcContext.Response.Write("<SELRITIX>" + responseMessage + "</SELRITIX>");
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using Com.Obtarix.Util;
 using Com.Obtarix.KUpload.Common;
 using Com.Obtarix.KUpload.Util;
 using System;
@@ -30,128 +31,128 @@ namespace Com.Obtarix.KUpload.Cloud
 		public void Run()
 		{
 			string fileName = (string)htParameter["k14"];
-			string text = CheckUploadFileName(eLoggerEvent, settingVo, fileName);
-			if (!Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(text))
+			string strCheckFileName = CheckUploadFileName(eLoggerEvent, settingVo, fileName);
+			if (!VeltetecUtils.GetNullOrEmpty(strCheckFileName))
 			{
 				hcContext.Response.Clear();
-				hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(text, (string)htParameter["secureMode"], (string)htParameter["secureKey"]) + "</SELRITIX>");
+				hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(strCheckFileName, (string)htParameter["secureMode"], (string)htParameter["secureKey"]) + "</SELRITIX>");
 				return;
 			}
-			string text2 = string.Empty;
+			string responseMessage = string.Empty;
 			CustomError customError = null;
 			if (eBeforeUploadEvent != null)
 			{
 				try
 				{
-					string text3 = (string)htParameter["k21"];
-					if (text3 == null)
+					string customValue = (string)htParameter["k21"];
+					if (customValue == null)
 					{
-						text3 = "";
+						customValue = "";
 					}
-					string fileExtension = Com.Obtarix.Util.VeltetecUtils.GetFileExtension(fileName);
-					string text4 = (string)htParameter["kg00"];
-					string text5 = (string)htParameter["kg01"];
-					string text6 = (string)htParameter["kg02"];
-					string text7 = (string)htParameter["kg03"];
-					string value = string.Empty;
+					string fileExtension = VeltetecUtils.GetFileExtension(fileName);
+					string strCloudAuthMethod = (string)htParameter["kg00"];
+					string strCloudObjectKey = (string)htParameter["kg01"];
+					string strCloudFileSize = (string)htParameter["kg02"];
+					string strCloudSentFileSize = (string)htParameter["kg03"];
+					string objectKeyTitleOnly = string.Empty;
 					string objectKeyFolderPath = string.Empty;
-					int num = text5.LastIndexOf("/");
-					if (num > -1)
+					int lastSlashIndex = strCloudObjectKey.LastIndexOf("/");
+					if (lastSlashIndex > -1)
 					{
-						value = text5.Substring(num + 1);
-						objectKeyFolderPath = text5.Substring(0, num + 1);
+						objectKeyTitleOnly = strCloudObjectKey.Substring(lastSlashIndex + 1);
+						objectKeyFolderPath = strCloudObjectKey.Substring(0, lastSlashIndex + 1);
 					}
 					else
 					{
-						value = text5;
+						objectKeyTitleOnly = strCloudObjectKey;
 					}
 					if (fileExtension != "")
 					{
-						value = value.Substring(0, value.LastIndexOf("." + fileExtension));
+						objectKeyTitleOnly = objectKeyTitleOnly.Substring(0, objectKeyTitleOnly.LastIndexOf("." + fileExtension));
 					}
 					EventVo eventVo = new EventVo();
 					eventVo.SetContext(hcContext);
-					eventVo.SetAuthMethod(text4);
+					eventVo.SetAuthMethod(strCloudAuthMethod);
 					eventVo.SetOriginalFileName(fileName);
-					eventVo.SetObjectKey(text5);
-					eventVo.SetObjectKeyTitleOnly(value);
+					eventVo.SetObjectKey(strCloudObjectKey);
+					eventVo.SetObjectKeyTitleOnly(objectKeyTitleOnly);
 					eventVo.SetObjectKeyFolderPath(objectKeyFolderPath);
 					eventVo.SetFileExtension(fileExtension);
-					eventVo.SetFileSize(text6);
-					eventVo.SetSentFileSize(text7);
-					eventVo.SetCustomValue(text3);
+					eventVo.SetFileSize(strCloudFileSize);
+					eventVo.SetSentFileSize(strCloudSentFileSize);
+					eventVo.SetCustomValue(customValue);
 					eventVo.SetCustomObject(settingVo.GetCustomObject());
 					eBeforeUploadEvent(eventVo);
-					if (Convert.ToInt64(text7) > 0L)
+					if (Convert.ToInt64(strCloudSentFileSize) > 0)
 					{
-						if (eventVo.GetObjectKey() != text5 || eventVo.GetObjectKeyTitleOnly() != value)
+						if (eventVo.GetObjectKey() != strCloudObjectKey || eventVo.GetObjectKeyTitleOnly() != objectKeyTitleOnly)
 						{
 							LogExec(eLoggerEvent, settingVo, "INFO", "Object key can not be changed because it is being.");
 						}
-						if (text4 == "0")
+						if (strCloudAuthMethod == "0")
 						{
-							text2 = text5 + StaticVariables.strFormfeed + eventVo.GetPresignedUrl();
+							responseMessage = strCloudObjectKey + StaticVariables.strFormfeed + eventVo.GetPresignedUrl();
 						}
-						else if (text4 == "1")
+						else if (strCloudAuthMethod == "1")
 						{
-							text2 = text5;
+							responseMessage = strCloudObjectKey;
 						}
-						else if (text4 == "2")
+						else if (strCloudAuthMethod == "2")
 						{
-							string text8 = Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(eventVo.GetTempAccessKeyId()) ? settingVo.GetCloudAccessKeyId() : eventVo.GetTempAccessKeyId();
-							string text9 = Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(eventVo.GetTempSecretKey()) ? settingVo.GetCloudSecretKey() : eventVo.GetTempSecretKey();
-							string text10 = Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(eventVo.GetSessionToken()) ? settingVo.GetCloudSessionToken() : eventVo.GetSessionToken();
-							text2 = text5 + StaticVariables.strFormfeed + text8 + StaticVariables.strFormfeed + text9 + StaticVariables.strFormfeed + text10;
+							string accessKeyId = VeltetecUtils.GetNullOrEmpty(eventVo.GetTempAccessKeyId()) ? settingVo.GetCloudAccessKeyId() : eventVo.GetTempAccessKeyId();
+							string secretKey = VeltetecUtils.GetNullOrEmpty(eventVo.GetTempSecretKey()) ? settingVo.GetCloudSecretKey() : eventVo.GetTempSecretKey();
+							string sessionToken = VeltetecUtils.GetNullOrEmpty(eventVo.GetSessionToken()) ? settingVo.GetCloudSessionToken() : eventVo.GetSessionToken();
+							responseMessage = strCloudObjectKey + StaticVariables.strFormfeed + accessKeyId + StaticVariables.strFormfeed + secretKey + StaticVariables.strFormfeed + sessionToken;
 						}
-						else if (text4 == "3")
+						else if (strCloudAuthMethod == "3")
 						{
-							text2 = text5;
+							responseMessage = strCloudObjectKey;
 						}
 					}
 					else
 					{
-						if (eventVo.GetObjectKeyTitleOnly() != value)
+						if (eventVo.GetObjectKeyTitleOnly() != objectKeyTitleOnly)
 						{
-							text5 = objectKeyFolderPath + eventVo.GetObjectKeyTitleOnly();
+							strCloudObjectKey = objectKeyFolderPath + eventVo.GetObjectKeyTitleOnly();
 							if (fileExtension != "")
 							{
-								text5 = text5 + "." + fileExtension;
+								strCloudObjectKey = strCloudObjectKey + "." + fileExtension;
 							}
 						}
 						else
 						{
-							text5 = eventVo.GetObjectKey();
+							strCloudObjectKey = eventVo.GetObjectKey();
 						}
-						if (text4 == "0")
+						if (strCloudAuthMethod == "0")
 						{
-							text2 = text5 + StaticVariables.strFormfeed + eventVo.GetPresignedUrl();
+							responseMessage = strCloudObjectKey + StaticVariables.strFormfeed + eventVo.GetPresignedUrl();
 						}
-						else if (text4 == "1")
+						else if (strCloudAuthMethod == "1")
 						{
-							text2 = text5;
+							responseMessage = strCloudObjectKey;
 						}
-						else if (text4 == "2")
+						else if (strCloudAuthMethod == "2")
 						{
-							string text8 = eventVo.GetTempAccessKeyId();
-							string text9 = eventVo.GetTempSecretKey();
-							string text10 = eventVo.GetSessionToken();
-							if (Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(text8))
+							string accessKeyId = eventVo.GetTempAccessKeyId();
+							string secretKey = eventVo.GetTempSecretKey();
+							string sessionToken = eventVo.GetSessionToken();
+							if (VeltetecUtils.GetNullOrEmpty(accessKeyId))
 							{
-								text8 = settingVo.GetCloudAccessKeyId();
+								accessKeyId = settingVo.GetCloudAccessKeyId();
 							}
-							if (Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(text9))
+							if (VeltetecUtils.GetNullOrEmpty(secretKey))
 							{
-								text9 = settingVo.GetCloudSecretKey();
+								secretKey = settingVo.GetCloudSecretKey();
 							}
-							if (Com.Obtarix.Util.VeltetecUtils.GetNullOrEmpty(text10))
+							if (VeltetecUtils.GetNullOrEmpty(sessionToken))
 							{
-								text10 = settingVo.GetCloudSessionToken();
+								sessionToken = settingVo.GetCloudSessionToken();
 							}
-							text2 = text5 + StaticVariables.strFormfeed + text8 + StaticVariables.strFormfeed + text9 + StaticVariables.strFormfeed + text10;
+							responseMessage = strCloudObjectKey + StaticVariables.strFormfeed + accessKeyId + StaticVariables.strFormfeed + secretKey + StaticVariables.strFormfeed + sessionToken;
 						}
-						else if (text4 == "3")
+						else if (strCloudAuthMethod == "3")
 						{
-							text2 = text5;
+							responseMessage = strCloudObjectKey;
 						}
 					}
 					customError = eventVo.GetCustomError();
@@ -159,33 +160,33 @@ namespace Com.Obtarix.KUpload.Cloud
 				catch (Exception ex)
 				{
 					LogExec(eLoggerEvent, settingVo, "ERROR", "BeforeUploadEvent Exception : " + ex.ToString());
-					text2 = "100|BeforeUploadEvent Exception : " + ex.Message;
-					text2 = "[FAIL]" + CommonUtils.GetEncryptStringCommon(text2, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
+					responseMessage = "100|BeforeUploadEvent Exception : " + ex.Message;
+					responseMessage = "[FAIL]" + CommonUtils.GetEncryptStringCommon(responseMessage, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
 					hcContext.Response.Clear();
-					hcContext.Response.Write("<SELRITIX>" + text2 + "</SELRITIX>");
+					hcContext.Response.Write("<SELRITIX>" + responseMessage + "</SELRITIX>");
 					return;
 				}
 			}
 			if (customError == null)
 			{
 				LogExec(eLoggerEvent, settingVo, "INFO", "File Prepare OK");
-				if (text2 == "")
+				if (responseMessage == "")
 				{
-					text2 = "[OK]";
+					responseMessage = "[OK]";
 				}
 				else
 				{
-					text2 = "[OK]" + CommonUtils.GetEncryptStringCommon(text2, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
+					responseMessage = "[OK]" + CommonUtils.GetEncryptStringCommon(responseMessage, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
 				}
 			}
 			else
 			{
-				text2 = customError.GetErrorCode() + "|" + customError.GetErrorMessage();
-				LogExec(eLoggerEvent, settingVo, "ERROR", "Custom Error : " + text2);
-				text2 = "[FAIL]" + CommonUtils.GetEncryptStringCommon(text2, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
+				responseMessage = customError.GetErrorCode() + "|" + customError.GetErrorMessage();
+				LogExec(eLoggerEvent, settingVo, "ERROR", "Custom Error : " + responseMessage);
+				responseMessage = "[FAIL]" + CommonUtils.GetEncryptStringCommon(responseMessage, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
 			}
 			hcContext.Response.Clear();
-			hcContext.Response.Write("<SELRITIX>" + text2 + "</SELRITIX>");
+			hcContext.Response.Write("<SELRITIX>" + responseMessage + "</SELRITIX>");
 		}
 	}
 }
