@@ -11,19 +11,19 @@ namespace Com.Obtarix.KUpload.Common
     {
         private Hashtable htParameter = new Hashtable();
         private HttpContext hcContext;
-        LoggerEventDelegate loggerEven;
+        LoggerEventDelegate eLoggerEvent;
         SettingVo settingVo;
 
-        public ParameterSetting(HttpContext pContext, LoggerEventDelegate pLoggerEven, SettingVo pSettingVo)
+        public ParameterSetting(HttpContext pContext, LoggerEventDelegate pLoggerEvent, SettingVo pSettingVo)
         {
             hcContext = pContext;
-            loggerEven = pLoggerEven;
+            eLoggerEvent = pLoggerEvent;
             settingVo = pSettingVo;
         }
 
         public Hashtable Run()
         {
-            if (hcContext.Request.ContentType.ToString().ToLower().IndexOf("multipart/form-data") > -1)
+            if (hcContext.Request.ContentType.ToLower().IndexOf("multipart/form-data") > -1)
             {
                 InitMultipart();
             }
@@ -108,34 +108,34 @@ namespace Com.Obtarix.KUpload.Common
         private void ParameterSettingExecute()
         {
             String data = String.Empty;
-            String param4 = (String)htParameter["k00"];
-            String param5 = (String)htParameter["k01"];
-            String secart = (String)htParameter["k10"];
-            String sendart = (String)htParameter["k11"];
+            String strSecureMode1Data = (String)htParameter["k00"];
+            String strSecureMode2Data = (String)htParameter["k01"];
+            String strSecureMode3Data = (String)htParameter["k10"];
+            String strSecureMode4Data = (String)htParameter["k11"];
 
-            if (!VeltetecUtils.GetNullOrEmpty(param4))
+            if (!VeltetecUtils.GetNullOrEmpty(strSecureMode1Data))
             {
-                data = param4;
+                data = strSecureMode1Data;
                 htParameter.Remove("k00");
                 htParameter.Add("secureMode", "1");
             }
-            else if (!VeltetecUtils.GetNullOrEmpty(param5))
+            else if (!VeltetecUtils.GetNullOrEmpty(strSecureMode2Data))
             {
-                data = param5;
+                data = strSecureMode2Data;
                 htParameter.Remove("k01");
                 htParameter.Add("secureMode", "2");
             }
-            else if (!VeltetecUtils.GetNullOrEmpty(secart))
+            else if (!VeltetecUtils.GetNullOrEmpty(strSecureMode3Data))
             {
-                data = secart.Substring(20, secart.Length - 20);
-                htParameter.Add("secureKey", secart.Substring(0, 20));
+                data = strSecureMode3Data.Substring(20, strSecureMode3Data.Length - 20);
+                htParameter.Add("secureKey", strSecureMode3Data.Substring(0, 20));
                 htParameter.Remove("k10");
                 htParameter.Add("secureMode", "3");
             }
-            else if (!VeltetecUtils.GetNullOrEmpty(sendart))
+            else if (!VeltetecUtils.GetNullOrEmpty(strSecureMode4Data))
             {
-                data = sendart.Substring(20, sendart.Length - 20);
-                htParameter.Add("secureKey", sendart.Substring(0, 20));
+                data = strSecureMode4Data.Substring(20, strSecureMode4Data.Length - 20);
+                htParameter.Add("secureKey", strSecureMode4Data.Substring(0, 20));
                 htParameter.Remove("k11");
                 htParameter.Add("secureMode", "4");
             }
@@ -143,13 +143,13 @@ namespace Com.Obtarix.KUpload.Common
             if (!VeltetecUtils.GetNullOrEmpty(data))
             {
                 data = GetDecryptStringCommon(data, (string)htParameter["secureMode"], (string)htParameter["secureKey"]);
-                string[] Data = data.Split(StaticVariables.strVertical);
+                string[] aryData = data.Split(StaticVariables.strVertical);
 
-                for (int i = Data.Length, j = 0; j < i; j++)
+                for (int i = aryData.Length, j = 0; j < i; j++)
                 {
-                    if (!VeltetecUtils.GetNullOrEmpty(Data[j]))
+                    if (!VeltetecUtils.GetNullOrEmpty(aryData[j]))
                     {
-                        string[] subData = Data[j].Split(StaticVariables.strFormfeed);
+                        string[] subData = aryData[j].Split(StaticVariables.strFormfeed);
                         if (subData != null && subData.Length >= 2)
                         {
                             string key = subData[0];
@@ -215,7 +215,7 @@ namespace Com.Obtarix.KUpload.Common
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    LogExec(loggerEven, settingVo, "INFO", "Key : " + k + ", Value : " + orgValue + ", Exception : " + ex.ToString());
+                                                    LogExec(eLoggerEvent, settingVo, "INFO", "Key : " + k + ", Value : " + orgValue + ", Exception : " + ex.ToString());
                                                 }
                                             }
                                             else
@@ -242,7 +242,7 @@ namespace Com.Obtarix.KUpload.Common
                                                     }
                                                     catch (Exception ex)
                                                     {
-                                                        LogExec(loggerEven, settingVo, "INFO", "Key : " + k + ", Value : " + orgValues[p] + ", Exception : " + ex.ToString());
+                                                        LogExec(eLoggerEvent, settingVo, "INFO", "Key : " + k + ", Value : " + orgValues[p] + ", Exception : " + ex.ToString());
                                                     }
                                                 }
 
