@@ -13,7 +13,7 @@ using Ionic.Zlib;
 
 namespace Com.Obtarix.KUpload.Util {
 	public class CommonUtils {
-		private static object ILog;
+		private static object oLog4NetLogger;
 
 		protected static void LogExec(LoggerEventDelegate pLoggerEvent, SettingVo pSettingVo, string pLogMode, string pLogText) {
 			bool bDebugMode = pSettingVo.GetIsDebugMode();
@@ -28,7 +28,7 @@ namespace Com.Obtarix.KUpload.Util {
 					string sLogDate = DateTime.Now.ToString ("yyyy:MM:dd-HH:mm:ss");
 					WriteLogFile (pLoggerEvent, sLogDate, pLogMode, sLogLevel, pLogText, sLogFilePath);
 				} else if (sLogType == "L") {
-					bool bWriteFugal = true;
+					bool bWriteFlag = true;
 					if (pLoggerEvent != null) {
 						try {
 							EventVo oEventVo = new EventVo ();
@@ -37,17 +37,17 @@ namespace Com.Obtarix.KUpload.Util {
 							pLoggerEvent (oEventVo);
 							pLogMode = oEventVo.GetLogMode ();
 							pLogText = oEventVo.GetLogText ();
-							bWriteFugal = oEventVo.GetLogWriteFlag ();
+							bWriteFlag = oEventVo.GetLogWriteFlag ();
 						}
 						catch (Exception) {
 						}
 					}
-                    if (bWriteFugal)
+                    if (bWriteFlag)
                     {
                         try
                         {
                             MethodInfo mi;
-                            if (ILog == null)
+                            if (oLog4NetLogger == null)
                             {
                                 Type logMngType = Type.GetType("log4net.LogManager, log4net");
                                 if (logMngType != null)
@@ -55,7 +55,7 @@ namespace Com.Obtarix.KUpload.Util {
                                     MethodInfo getLoggerMethodInfo = logMngType.GetMethod("GetLogger", new Type[] { typeof(System.Type) });
                                     if (getLoggerMethodInfo != null)
                                     {
-                                        ILog = getLoggerMethodInfo.Invoke(null, new object[] { typeof(CommonUtils) });
+                                        oLog4NetLogger = getLoggerMethodInfo.Invoke(null, new object[] { typeof(CommonUtils) });
                                     }
                                 }
                             }
@@ -63,22 +63,22 @@ namespace Com.Obtarix.KUpload.Util {
                             switch (pLogMode.ToUpper())
                             {
                                 case "FATAL":
-                                    mi = ILog.GetType().GetMethod("Fatal", new Type[] { typeof(string) });
+                                    mi = oLog4NetLogger.GetType().GetMethod("Fatal", new Type[] { typeof(string) });
                                     break;
                                 case "ERROR":
-                                    mi = ILog.GetType().GetMethod("Error", new Type[] { typeof(string) });
+                                    mi = oLog4NetLogger.GetType().GetMethod("Error", new Type[] { typeof(string) });
                                     break;
                                 case "WARN":
-                                    mi = ILog.GetType().GetMethod("Warn", new Type[] { typeof(string) });
+                                    mi = oLog4NetLogger.GetType().GetMethod("Warn", new Type[] { typeof(string) });
                                     break;
                                 case "INFO":
-                                    mi = ILog.GetType().GetMethod("Info", new Type[] { typeof(string) });
+                                    mi = oLog4NetLogger.GetType().GetMethod("Info", new Type[] { typeof(string) });
                                     break;
                                 case "DEBUG":
-                                    mi = ILog.GetType().GetMethod("Debug", new Type[] { typeof(string) });
+                                    mi = oLog4NetLogger.GetType().GetMethod("Debug", new Type[] { typeof(string) });
                                     break;
                             }
-                            mi.Invoke(ILog, new Object[] { pLogText });
+                            mi.Invoke(oLog4NetLogger, new Object[] { pLogText });
                         }
                         catch {
                         }
@@ -118,7 +118,7 @@ namespace Com.Obtarix.KUpload.Util {
 					strPathInfo = NameSpace + " " + reflectedType.Name + " " + mb.Name + " line:" + iLine.ToString () + " ";
 				}
 
-				bool bWriteFugal = true;
+				bool bWriteFlag = true;
 				if (pLoggerEvent != null) {
 					try {
 						EventVo oEventVo = new EventVo ();
@@ -131,13 +131,13 @@ namespace Com.Obtarix.KUpload.Util {
 						pLogDate = oEventVo.GetDatetime ();
 						strPathInfo = oEventVo.GetPathInfo ();
 						pLogText = oEventVo.GetLogText ();
-						bWriteFugal = oEventVo.GetLogWriteFlag ();
+						bWriteFlag = oEventVo.GetLogWriteFlag ();
 					}
 					catch (Exception) {
 					}
 				}
 
-				if (bWriteFugal) {
+				if (bWriteFlag) {
 					if ((((pLogLevel == "FATAL" && pLogMode == "FATAL") || (pLogLevel == "ERROR" && (pLogMode == "FATAL" | pLogMode == "ERROR")) ||
 					     (pLogLevel == "WARN" && (pLogMode != "INFO" && pLogMode != "DEBUG")) || (pLogLevel == "INFO" && pLogMode != "DEBUG") || (pLogLevel == "DEBUG")))) {
 						string strLogText = pLogDate;
@@ -206,24 +206,24 @@ namespace Com.Obtarix.KUpload.Util {
 		}
 
 		protected static string GetEncryptStringCommon (string pStr, string pEncryptMode, string pSecureKey) {
-			string strFilePath = pStr;
+			string strValue = pStr;
 
 			if (pEncryptMode == null || pEncryptMode == "1" || pEncryptMode == "3") {
-				strFilePath = VeltetecUtils.Base64Encoding(strFilePath);
+				strValue = VeltetecUtils.Base64Encoding(strValue);
 
-				if (strFilePath.Length >= 10) {
+				if (strValue.Length >= 10) {
 					int[] aryEdsk1 = StaticVariables.aryEdsk1;
                     String[] aryEdsk2 = StaticVariables.aryEdsk2;
-					strFilePath = strFilePath.Insert(aryEdsk1[0], aryEdsk2[0]);
-					strFilePath = strFilePath.Insert(aryEdsk1[1], aryEdsk2[1]);
-					strFilePath = strFilePath.Insert(aryEdsk1[2], aryEdsk2[2]);
-					strFilePath = strFilePath.Insert(aryEdsk1[3], aryEdsk2[3]);
-					strFilePath = strFilePath.Insert(aryEdsk1[0], aryEdsk2[4]);
-					strFilePath = strFilePath.Insert(aryEdsk1[1], aryEdsk2[5]);
-					strFilePath = strFilePath.Insert(aryEdsk1[2], aryEdsk2[6]);
-				} else if (strFilePath.Length > 0) {
-					strFilePath = strFilePath.Insert(strFilePath.Length - 1, "$");
-					strFilePath = strFilePath.Insert(0, "#");
+					strValue = strValue.Insert(aryEdsk1[0], aryEdsk2[0]);
+					strValue = strValue.Insert(aryEdsk1[1], aryEdsk2[1]);
+					strValue = strValue.Insert(aryEdsk1[2], aryEdsk2[2]);
+					strValue = strValue.Insert(aryEdsk1[3], aryEdsk2[3]);
+					strValue = strValue.Insert(aryEdsk1[0], aryEdsk2[4]);
+					strValue = strValue.Insert(aryEdsk1[1], aryEdsk2[5]);
+					strValue = strValue.Insert(aryEdsk1[2], aryEdsk2[6]);
+				} else if (strValue.Length > 0) {
+					strValue = strValue.Insert(strValue.Length - 1, "$");
+					strValue = strValue.Insert(0, "#");
 				}
 			} else if (pEncryptMode == "2" || pEncryptMode == "4") {
 				try {
@@ -247,47 +247,47 @@ namespace Com.Obtarix.KUpload.Util {
 					ICryptoTransform encryptor = rijndael.CreateEncryptor(rijndael.Key, rijndael.IV);
 					using (MemoryStream memory = new MemoryStream())
 					using (CryptoStream csEnc = new CryptoStream(memory, encryptor, CryptoStreamMode.Write)) {
-						byte[] stringArr = Encoding.UTF8.GetBytes(strFilePath);
+						byte[] stringArr = Encoding.UTF8.GetBytes(strValue);
 						csEnc.Write(stringArr, 0, stringArr.Length);
 						csEnc.FlushFinalBlock();
 						csEnc.Close();
 
-						strFilePath = VeltetecCipher.Encode(memory.ToArray()).Replace("\0", "");
+						strValue = VeltetecCipher.Encode(memory.ToArray()).Replace("\0", "");
 						memory.Close();
 					}
 				} catch (Exception) {
-					strFilePath = ""; // 암호화하지 못한 평문은 내보내지 않는다
+					strValue = ""; // 암호화하지 못한 평문은 내보내지 않는다
 				}
-				strFilePath = "_" + strFilePath;
+				strValue = "_" + strValue;
 			}
-            strFilePath = strFilePath.Replace("+", "%2B");
-            return (strFilePath);
+            strValue = strValue.Replace("+", "%2B");
+            return (strValue);
 		}
 
 		protected static string GetDecryptStringCommon (string pStr, string pDecryptMode, string pSecureKey) {
-			string strFilePath = pStr;
+			string strValue = pStr;
 
-            strFilePath = strFilePath.Replace(" ", "");
-            strFilePath = strFilePath.Replace("\r", "");
-            strFilePath = strFilePath.Replace("\n", "");
-            strFilePath = strFilePath.Replace("%2B", "+");
+            strValue = strValue.Replace(" ", "");
+            strValue = strValue.Replace("\r", "");
+            strValue = strValue.Replace("\n", "");
+            strValue = strValue.Replace("%2B", "+");
 
             if (pDecryptMode == "1" || pDecryptMode == "3") {
-				if (strFilePath.Length >= 15) {
+				if (strValue.Length >= 15) {
 					int[] aryEdsk1 = StaticVariables.aryEdsk1;
-					strFilePath = strFilePath.Remove(aryEdsk1[2], 1);
-					strFilePath = strFilePath.Remove(aryEdsk1[1], 1);
-					strFilePath = strFilePath.Remove(aryEdsk1[0], 1);
-					strFilePath = strFilePath.Remove(aryEdsk1[3], 1);
-					strFilePath = strFilePath.Remove(aryEdsk1[2], 1);
-					strFilePath = strFilePath.Remove(aryEdsk1[1], 1);
-					strFilePath = strFilePath.Remove(aryEdsk1[0], 1);
+					strValue = strValue.Remove(aryEdsk1[2], 1);
+					strValue = strValue.Remove(aryEdsk1[1], 1);
+					strValue = strValue.Remove(aryEdsk1[0], 1);
+					strValue = strValue.Remove(aryEdsk1[3], 1);
+					strValue = strValue.Remove(aryEdsk1[2], 1);
+					strValue = strValue.Remove(aryEdsk1[1], 1);
+					strValue = strValue.Remove(aryEdsk1[0], 1);
 				}
 				else {
-					strFilePath = strFilePath.Replace("#", "");
-					strFilePath = strFilePath.Replace("$", "");
+					strValue = strValue.Replace("#", "");
+					strValue = strValue.Replace("$", "");
 				}
-				strFilePath = VeltetecUtils.Base64Decoding(strFilePath);
+				strValue = VeltetecUtils.Base64Decoding(strValue);
             }
 			else if (pDecryptMode == "2" || pDecryptMode == "4") {
 				try {
@@ -311,19 +311,19 @@ namespace Com.Obtarix.KUpload.Util {
 					ICryptoTransform decryptor = rijndael.CreateDecryptor(rijndael.Key, rijndael.IV);
 					using (MemoryStream memory = new MemoryStream())
 					using (CryptoStream csEnc = new CryptoStream(memory, decryptor, CryptoStreamMode.Write)) {
-						byte[] stringArr = VeltetecCipher.DecodeByte(strFilePath);
+						byte[] stringArr = VeltetecCipher.DecodeByte(strValue);
 						csEnc.Write(stringArr, 0, stringArr.Length);
 						csEnc.FlushFinalBlock();
 						csEnc.Close();
 
-						strFilePath = Encoding.UTF8.GetString(memory.ToArray());
+						strValue = Encoding.UTF8.GetString(memory.ToArray());
 						memory.Close();
 					}
 				} catch (Exception) {
 				}
 			}
 
-			return (strFilePath);
+			return (strValue);
 		}
 
         protected static string FileLocationInfoReadWrite(SettingVo pSettingVo, string pMode, string pGuid, string pNewfilelocation) {
@@ -479,7 +479,7 @@ namespace Com.Obtarix.KUpload.Util {
 						sFileNameRuleEx = (string) pParameter ["k16"];
 					}
 					if (!VeltetecUtils.GetNullOrEmpty (sFileNameRuleEx)) {
-						string sRunopadding = String.Empty;
+						string sNumberingSuffix = String.Empty;
 
 						if (sFileNameRuleEx == "i") {
 							filePath = tempFolder + strFileName + strFileExtensionName;
@@ -487,26 +487,26 @@ namespace Com.Obtarix.KUpload.Util {
 							while (File.Exists (filePath)) {
 								i++;
 
-								sRunopadding = " (" + i.ToString () + ")";
-								filePath = tempFolder + strFileName + sRunopadding + strFileExtensionName;
+								sNumberingSuffix = " (" + i.ToString () + ")";
+								filePath = tempFolder + strFileName + sNumberingSuffix + strFileExtensionName;
 							}
 						}
 						else {
 							filePath = tempFolder + strFileName + strFileExtensionName;
 							if (sFileNameRuleEx.IndexOf ("i") > -1) {
 								int i = 0;
-								string sCustomRunopadding = String.Empty;
+								string sCustomNumberingSuffix = String.Empty;
 								while (File.Exists (filePath)) {
 									i++;
 
-									sCustomRunopadding = sFileNameRuleEx.Replace ("i", i.ToString ());
-									filePath = tempFolder + strFileName + sCustomRunopadding + strFileExtensionName;
+									sCustomNumberingSuffix = sFileNameRuleEx.Replace ("i", i.ToString ());
+									filePath = tempFolder + strFileName + sCustomNumberingSuffix + strFileExtensionName;
 								}
 							}
 							else {
 								while (File.Exists (filePath)) {
-									sRunopadding += sFileNameRuleEx;
-									filePath = tempFolder + strFileName + sRunopadding + strFileExtensionName;
+									sNumberingSuffix += sFileNameRuleEx;
+									filePath = tempFolder + strFileName + sNumberingSuffix + strFileExtensionName;
 								}
 							}
 						}
@@ -551,33 +551,33 @@ namespace Com.Obtarix.KUpload.Util {
 					sFileNameRuleEx = (string) pParameter ["k16"];
 				}
 				if (!VeltetecUtils.GetNullOrEmpty (sFileNameRuleEx)) {
-					string sRunopadding = "";
+					string sNumberingSuffix = "";
 					if (sFileNameRuleEx == "i") {
 						filePath = strFilePath + cPathChar + strFileName + strFileExtensionName;
 						int i = 0;
 						while (File.Exists (filePath)) {
 							i++;
 
-							sRunopadding = " (" + i.ToString () + ")";
-							filePath = strFilePath + cPathChar + strFileName + sRunopadding + strFileExtensionName;
+							sNumberingSuffix = " (" + i.ToString () + ")";
+							filePath = strFilePath + cPathChar + strFileName + sNumberingSuffix + strFileExtensionName;
 						}
 					}
 					else {
 						filePath = strFilePath + cPathChar + strFileName + strFileExtensionName;
 						if (sFileNameRuleEx.IndexOf ("i") > -1) {
 							int i = 0;
-							string sCustomRunopadding = String.Empty;
+							string sCustomNumberingSuffix = String.Empty;
 							while (File.Exists (filePath)) {
 								i++;
 
-								sCustomRunopadding = sFileNameRuleEx.Replace ("i", i.ToString ());
-								filePath = strFilePath + cPathChar + strFileName + sCustomRunopadding + strFileExtensionName;
+								sCustomNumberingSuffix = sFileNameRuleEx.Replace ("i", i.ToString ());
+								filePath = strFilePath + cPathChar + strFileName + sCustomNumberingSuffix + strFileExtensionName;
 							}
 						}
 						else {
 							while (File.Exists (filePath)) {
-								sRunopadding += sFileNameRuleEx;
-								filePath = strFilePath + cPathChar + strFileName + sRunopadding + strFileExtensionName;
+								sNumberingSuffix += sFileNameRuleEx;
+								filePath = strFilePath + cPathChar + strFileName + sNumberingSuffix + strFileExtensionName;
 							}
 						}
 					}
@@ -705,9 +705,7 @@ namespace Com.Obtarix.KUpload.Util {
 				Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader ();
 				if (htAddHttpHeader != null) {
 					foreach (String key in htAddHttpHeader.Keys) {
-						String keyS = key;
-						String valueS = (String)htAddHttpHeader [key];
-						req.Headers.Add (keyS, valueS);
+						req.Headers.Add (key, (String)htAddHttpHeader [key]);
 					}
 				}
 
@@ -791,9 +789,7 @@ namespace Com.Obtarix.KUpload.Util {
 					Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader ();
 					if (htAddHttpHeader != null) {
 						foreach (String key in htAddHttpHeader.Keys) {
-							String keyS = key;
-							String valueS = (String)htAddHttpHeader [key];
-							req.Headers.Add (keyS, valueS);
+							req.Headers.Add (key, (String)htAddHttpHeader [key]);
 						}
 					}
 
@@ -832,9 +828,7 @@ namespace Com.Obtarix.KUpload.Util {
 					}
 					if (htAddHttpHeader != null) {
 						foreach (String key in htAddHttpHeader.Keys) {
-							String keyS = key;
-							String valueS = (String)htAddHttpHeader [key];
-							req.Headers.Add (keyS, valueS);
+							req.Headers.Add (key, (String)htAddHttpHeader [key]);
 						}
 					}
 
@@ -948,7 +942,7 @@ namespace Com.Obtarix.KUpload.Util {
                     }
                 }
 
-                string sUseHashMac = (string)pParameter ["k12"];
+                string sId = (string)pParameter ["k12"];
                 if (!VeltetecUtils.GetNullOrEmpty(sUseHashFile)) {
                     if (sUseHashFile == "1") {
                         hmac = new HMACSHA256(new ASCIIEncoding().GetBytes(strVersion));
@@ -977,9 +971,7 @@ namespace Com.Obtarix.KUpload.Util {
                                             Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader();
                                             if (htAddHttpHeader != null) {
                                                 foreach (String key in htAddHttpHeader.Keys) {
-                                                    String keyS = key;
-                                                    String valueS = (String)htAddHttpHeader [key];
-                                                    reqhs.Headers.Add (keyS, valueS);
+                                                    reqhs.Headers.Add (key, (String)htAddHttpHeader [key]);
                                                 }
                                             }
 
@@ -1079,7 +1071,7 @@ namespace Com.Obtarix.KUpload.Util {
                 bool bUploadError = false;
                 CryptoStream cs = null;
 				MemoryStream ms = null;
-				string sPFileUploadWork = (string)pParameter ["k39"];
+				string sUniqueId = (string)pParameter ["k39"];
 				string sGetDownloadStatus = pSettingVo.GetDownloadStatusSave ();
 
                 string sSpeed = (string)pParameter["kmax"];
@@ -1131,13 +1123,13 @@ namespace Com.Obtarix.KUpload.Util {
 
                                 LogExec(pLoggerEvent, pSettingVo, "INFO", "strHashMac : " + strHashMac);
                                 string sSecureKey = (string)pParameter["k27"];
-                                if (!VeltetecUtils.GetNullOrEmpty(sUseHashMac)) {
+                                if (!VeltetecUtils.GetNullOrEmpty(sId)) {
                                     string strHashValueSave = pSettingVo.GetHashValueSave();
                                     if (strHashValueSave == "session") {
-                                        pContext.Application.Set(sUseHashMac + "_" + sSecureKey, strHashMac);
+                                        pContext.Application.Set(sId + "_" + sSecureKey, strHashMac);
                                     }
                                     else if (strHashValueSave == "file") {
-                                        DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sUseHashMac + "_" + sSecureKey, strHashMac);
+                                        DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sId + "_" + sSecureKey, strHashMac);
                                     }
                                 }
                             }
@@ -1177,15 +1169,15 @@ namespace Com.Obtarix.KUpload.Util {
                         }
 
                         if (sRuntime == "html5") {
-                            if (!VeltetecUtils.GetNullOrEmpty(sUseHashMac)) {
+                            if (!VeltetecUtils.GetNullOrEmpty(sId)) {
                                 if (hmac == null) {
                                     if (!pOpenFlag) {
-                                        if (VeltetecUtils.GetNullOrEmpty(sPFileUploadWork) || sPFileUploadWork != "0") {
+                                        if (VeltetecUtils.GetNullOrEmpty(sUniqueId) || sUniqueId != "0") {
                                             if (sGetDownloadStatus == "session") {
-                                                pContext.Application.Set(sUseHashMac, fileLength.ToString() + "|" + totalBytesRead);
+                                                pContext.Application.Set(sId, fileLength.ToString() + "|" + totalBytesRead);
                                             }
                                             else if (sGetDownloadStatus == "file") {
-                                                DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sUseHashMac, fileLength.ToString() + "|" + totalBytesRead);
+                                                DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sId, fileLength.ToString() + "|" + totalBytesRead);
                                             }
                                         }
                                     }
@@ -1233,14 +1225,14 @@ namespace Com.Obtarix.KUpload.Util {
 				}
                 catch {
                     bUploadError = true;
-                    if (sRuntime == "html5" && !VeltetecUtils.GetNullOrEmpty(sUseHashMac) && hmac == null) {
+                    if (sRuntime == "html5" && !VeltetecUtils.GetNullOrEmpty(sId) && hmac == null) {
                         if (!pOpenFlag) {
-                            if (VeltetecUtils.GetNullOrEmpty(sPFileUploadWork) || sPFileUploadWork != "0") {
+                            if (VeltetecUtils.GetNullOrEmpty(sUniqueId) || sUniqueId != "0") {
                                 if (sGetDownloadStatus == "session") {
-                                    pContext.Application.Set(sUseHashMac, "C" + "|" + fileLength.ToString());
+                                    pContext.Application.Set(sId, "C" + "|" + fileLength.ToString());
                                 }
                                 else if (sGetDownloadStatus == "file") {
-                                    DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sUseHashMac, "C" + "|" + fileLength.ToString());
+                                    DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sId, "C" + "|" + fileLength.ToString());
                                 }
                             }
                         }
@@ -1257,14 +1249,14 @@ namespace Com.Obtarix.KUpload.Util {
 					fs.Close ();
 				}
 
-                if (sRuntime == "html5" && !VeltetecUtils.GetNullOrEmpty(sUseHashMac) && hmac == null) {
+                if (sRuntime == "html5" && !VeltetecUtils.GetNullOrEmpty(sId) && hmac == null) {
                     if (!pOpenFlag && !bUploadError) {
-                        if (VeltetecUtils.GetNullOrEmpty(sPFileUploadWork) || sPFileUploadWork != "0") {
+                        if (VeltetecUtils.GetNullOrEmpty(sUniqueId) || sUniqueId != "0") {
                             if (sGetDownloadStatus == "session") {
-                                pContext.Application.Set(sUseHashMac, "E" + "|" + fileLength.ToString());
+                                pContext.Application.Set(sId, "E" + "|" + fileLength.ToString());
                             }
                             else if (sGetDownloadStatus == "file") {
-                                DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sUseHashMac, "E" + "|" + fileLength.ToString());
+                                DownloadStatusInfoReadWrite(pSettingVo, tempPath, "W", sId, "E" + "|" + fileLength.ToString());
                             }
                         }
                     }
@@ -1307,9 +1299,7 @@ namespace Com.Obtarix.KUpload.Util {
                     Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader();
                     if (htAddHttpHeader != null) {
                         foreach (String key in htAddHttpHeader.Keys) {
-                            String keyS = key;
-							String valueS = (String)htAddHttpHeader [key];
-							req.Headers.Add (keyS, valueS);
+                            req.Headers.Add (key, (String)htAddHttpHeader [key]);
 						}
 					}
 
@@ -1355,9 +1345,7 @@ namespace Com.Obtarix.KUpload.Util {
                         Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader();
                         if (htAddHttpHeader != null) {
                             foreach (String key in htAddHttpHeader.Keys) {
-                                String keyS = key;
-                                String valueS = (String)htAddHttpHeader [key];
-                                req.Headers.Add (keyS, valueS);
+                                req.Headers.Add (key, (String)htAddHttpHeader [key]);
                             }
                         }
 
@@ -1479,12 +1467,12 @@ namespace Com.Obtarix.KUpload.Util {
 						else {
 							if (sFileNameRuleEx.IndexOf ("i") > -1) {
 								int j = 0;
-								string sCustomRunopadding = String.Empty;
+								string sCustomNumberingSuffix = String.Empty;
 								while (Array.IndexOf (aryFileName, curPath) > -1) {
 									j++;
 
-									sCustomRunopadding = sFileNameRuleEx.Replace ("i", j.ToString ());
-									curPath = sName + sCustomRunopadding + sExtName;
+									sCustomNumberingSuffix = sFileNameRuleEx.Replace ("i", j.ToString ());
+									curPath = sName + sCustomNumberingSuffix + sExtName;
 								}
                                 pFileOriginalName[i] = curPath;
                             }
@@ -1548,9 +1536,7 @@ namespace Com.Obtarix.KUpload.Util {
                                 Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader();
                                 if (htAddHttpHeader != null) {
                                     foreach (String key in htAddHttpHeader.Keys) {
-                                        String keyS = key;
-                                        String valueS = (String)htAddHttpHeader [key];
-										req.Headers.Add (keyS, valueS);
+                                        req.Headers.Add (key, (String)htAddHttpHeader [key]);
 									}
 								}
 
@@ -1595,7 +1581,7 @@ namespace Com.Obtarix.KUpload.Util {
             string[] pHttpHeader) {
 			string sRuntime = pSettingVo.GetRuntimes ();
 
-			string sPFileUploadWork = (string)pParameter ["k12"];
+			string sId = (string)pParameter ["k12"];
 			string tempPath = pSettingVo.GetTempPath ();
 
             int fileLength = 0;
@@ -1637,12 +1623,12 @@ namespace Com.Obtarix.KUpload.Util {
                         } else {
 							if (sFileNameRuleEx.IndexOf ("i") > -1) {
 								int j = 0;
-								string sCustomRunopadding = String.Empty;
+								string sCustomNumberingSuffix = String.Empty;
 								while (Array.IndexOf (aryFileName, curPath) > -1) {
 									j++;
 
-									sCustomRunopadding = sFileNameRuleEx.Replace ("i", j.ToString ());
-									curPath = sName + sCustomRunopadding + sExtName;
+									sCustomNumberingSuffix = sFileNameRuleEx.Replace ("i", j.ToString ());
+									curPath = sName + sCustomNumberingSuffix + sExtName;
 								}
                                 pFileOriginalName[i] = curPath;
                             } else {
@@ -1693,9 +1679,7 @@ namespace Com.Obtarix.KUpload.Util {
                             Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader();
                             if (htAddHttpHeader != null) {
                                 foreach (String key in htAddHttpHeader.Keys) {
-                                    String keyS = key;
-                                    String valueS = (String)htAddHttpHeader [key];
-                                    req.Headers.Add (keyS, valueS);
+                                    req.Headers.Add (key, (String)htAddHttpHeader [key]);
                                 }
                             }
 
@@ -1735,9 +1719,7 @@ namespace Com.Obtarix.KUpload.Util {
                             }
                             if (htAddHttpHeader != null) {
                                 foreach (String key in htAddHttpHeader.Keys) {
-                                    String keyS = key;
-                                    String valueS = (String)htAddHttpHeader [key];
-                                    req.Headers.Add (keyS, valueS);
+                                    req.Headers.Add (key, (String)htAddHttpHeader [key]);
                                 }
                             }
                             
@@ -1766,7 +1748,7 @@ namespace Com.Obtarix.KUpload.Util {
 
 			oResponse.AddHeader ("X-Veltetec-Cl", totalSize.ToString ());
 
-			string sPFileUploadWorkzip = (string)pParameter ["k39"];
+			string sUniqueId = (string)pParameter ["k39"];
 			string sGetDownloadStatus = pSettingVo.GetDownloadStatusSave ();
 			bool bUseHighCompressionRatio = pSettingVo.GetUseHighCompressionRatio ();
 			try {
@@ -1811,12 +1793,12 @@ namespace Com.Obtarix.KUpload.Util {
 								nowTotalSize += len;
 
 								if (sRuntime == "html5") {
-									if (!VeltetecUtils.GetNullOrEmpty (sPFileUploadWork)) {
-										if (VeltetecUtils.GetNullOrEmpty (sPFileUploadWorkzip) || sPFileUploadWorkzip != "0") {
+									if (!VeltetecUtils.GetNullOrEmpty (sId)) {
+										if (VeltetecUtils.GetNullOrEmpty (sUniqueId) || sUniqueId != "0") {
 											if (sGetDownloadStatus == "session") {
-												pContext.Application.Set (sPFileUploadWork, totalSize.ToString () + "|" + nowTotalSize);
+												pContext.Application.Set (sId, totalSize.ToString () + "|" + nowTotalSize);
 											} else if (sGetDownloadStatus == "file") {
-												DownloadStatusInfoReadWrite (pSettingVo, tempPath, "W", sPFileUploadWork, totalSize.ToString () + "|" + nowTotalSize);
+												DownloadStatusInfoReadWrite (pSettingVo, tempPath, "W", sId, totalSize.ToString () + "|" + nowTotalSize);
 											}
 										}
 									}
@@ -1833,19 +1815,19 @@ namespace Com.Obtarix.KUpload.Util {
 					}
 				}
 				if (sRuntime == "html5") {
-					if (!VeltetecUtils.GetNullOrEmpty (sPFileUploadWork)) {
-						if (VeltetecUtils.GetNullOrEmpty (sPFileUploadWorkzip) || sPFileUploadWorkzip != "0") {
+					if (!VeltetecUtils.GetNullOrEmpty (sId)) {
+						if (VeltetecUtils.GetNullOrEmpty (sUniqueId) || sUniqueId != "0") {
 							if (oResponse.IsClientConnected) {
 								if (sGetDownloadStatus == "session") {
-									pContext.Application.Set (sPFileUploadWork, "E" + "|" + totalSize.ToString ());
+									pContext.Application.Set (sId, "E" + "|" + totalSize.ToString ());
 								} else if (sGetDownloadStatus == "file") {
-									DownloadStatusInfoReadWrite (pSettingVo, tempPath, "W", sPFileUploadWork, "E" + "|" + totalSize.ToString ());
+									DownloadStatusInfoReadWrite (pSettingVo, tempPath, "W", sId, "E" + "|" + totalSize.ToString ());
 								}
 							} else {
 								if (sGetDownloadStatus == "session") {
-									pContext.Application.Set (sPFileUploadWork, "C" + "|" + totalSize.ToString ());
+									pContext.Application.Set (sId, "C" + "|" + totalSize.ToString ());
 								} else if (sGetDownloadStatus == "file") {
-									DownloadStatusInfoReadWrite (pSettingVo, tempPath, "W", sPFileUploadWork, "C" + "|" + totalSize.ToString ());
+									DownloadStatusInfoReadWrite (pSettingVo, tempPath, "W", sId, "C" + "|" + totalSize.ToString ());
 								}
 							}
 						}
@@ -2043,9 +2025,7 @@ namespace Com.Obtarix.KUpload.Util {
 						Hashtable htAddHttpHeader = pSettingVo.GetAddHttpHeader();
 						if (htAddHttpHeader != null) {
 							foreach (String key in htAddHttpHeader.Keys) {
-								String keyS = key;
-								String valueS = (String)htAddHttpHeader [key];
-								req.Headers.Add (keyS, valueS);
+								req.Headers.Add (key, (String)htAddHttpHeader [key]);
 							}
 						}
 
@@ -2077,9 +2057,7 @@ namespace Com.Obtarix.KUpload.Util {
 						}
 						if (htAddHttpHeader != null) {
 							foreach (String key in htAddHttpHeader.Keys) {
-								String keyS = key;
-								String valueS = (String)htAddHttpHeader [key];
-								req.Headers.Add (keyS, valueS);
+								req.Headers.Add (key, (String)htAddHttpHeader [key]);
 							}
 						}
 
@@ -2451,18 +2429,18 @@ namespace Com.Obtarix.KUpload.Util {
                 string fileExtensionRec = VeltetecUtils.GetFileExtension(pFileName);
                 fileExtensionRec = pSettingVo.GetCheckFileExtensionRegex().Replace(fileExtensionRec, "");
 
-                int bAllowOrLimitUpload = pSettingVo.GetAllowOrLimitUpload();
+                int iAllowOrLimitUpload = pSettingVo.GetAllowOrLimitUpload();
                 int arrLength = aryFileExtenstionListUpload.Length;
                 for (int i = 0; i < arrLength; i++) {
                     aryFileExtenstionListUpload[i] = aryFileExtenstionListUpload[i].ToLower();
                 }
-                if (bAllowOrLimitUpload == 0) {
+                if (iAllowOrLimitUpload == 0) {
                     if (arrLength > 0 && (Array.IndexOf(aryFileExtenstionListUpload, fileExtensionRec.ToLower()) > -1)) {
 						strFailedMessage = "024|" + fileExtensionRec + "is not allowed file extension";
                         LogExec(pLoggerEvent, pSettingVo, "ERROR", fileExtensionRec + "is not allowed file extension - FileName : " + pFileName);
                     }
                 }
-                else if (bAllowOrLimitUpload == 1) {
+                else if (iAllowOrLimitUpload == 1) {
                     if (arrLength > 0 && (Array.IndexOf(aryFileExtenstionListUpload, fileExtensionRec.ToLower()) < 0)) {
 						strFailedMessage = "024|" + fileExtensionRec + "is not allowed file extension";
                         LogExec(pLoggerEvent, pSettingVo, "ERROR", fileExtensionRec + "is not allowed file extension - FileName : " + pFileName);
@@ -2476,18 +2454,18 @@ namespace Com.Obtarix.KUpload.Util {
         protected static String AllowDirectoryPathCheck(LoggerEventDelegate pLoggerEvent, SettingVo pSettingVo, string pFilePath, string pUploadDownloadFlag) {
             string strFailedMessage = string.Empty;
 
-			string[] aryAllowDirectoryPathListUpload = null;
+			string[] aryAllowDirectoryPathList = null;
 			if (pUploadDownloadFlag == "U") {
-				aryAllowDirectoryPathListUpload = pSettingVo.GetAllowUploadDirectoryPath();
+				aryAllowDirectoryPathList = pSettingVo.GetAllowUploadDirectoryPath();
 			}
 			else if (pUploadDownloadFlag == "D") {
-				aryAllowDirectoryPathListUpload = pSettingVo.GetAllowDownloadDirectoryPath();
+				aryAllowDirectoryPathList = pSettingVo.GetAllowDownloadDirectoryPath();
 			}
-            if (aryAllowDirectoryPathListUpload != null) {
+            if (aryAllowDirectoryPathList != null) {
                 bool bExist = false;
-                for (int i = 0, iAllowDirectoryPathListUploadLength = aryAllowDirectoryPathListUpload.Length; i < iAllowDirectoryPathListUploadLength; i++) {
+                for (int i = 0, iAllowDirectoryPathListLength = aryAllowDirectoryPathList.Length; i < iAllowDirectoryPathListLength; i++) {
 					char cPathChar = Path.DirectorySeparatorChar;
-                    string sAllowPath = new FileInfo(aryAllowDirectoryPathListUpload[i]).FullName.TrimEnd(cPathChar);
+                    string sAllowPath = new FileInfo(aryAllowDirectoryPathList[i]).FullName.TrimEnd(cPathChar);
                     string sFilePath = new FileInfo(pFilePath).FullName;
                     if (sFilePath == sAllowPath || sFilePath.StartsWith(sAllowPath + cPathChar)) {
                         bExist = true;
@@ -2516,15 +2494,15 @@ namespace Com.Obtarix.KUpload.Util {
                 LogExec(pLoggerEvent, pSettingVo, "INFO", "FileExtension Check Start");
                 string fileExtensionRec = VeltetecUtils.GetFileExtension(pFilePath);
 
-                int bAllowOrLimitDownload = pSettingVo.GetAllowOrLimitDownload();
+                int iAllowOrLimitDownload = pSettingVo.GetAllowOrLimitDownload();
                 int arrLength = aryFileExtenstionListDownload.Length;
-                if (bAllowOrLimitDownload == 0) {
+                if (iAllowOrLimitDownload == 0) {
                     if (arrLength > 0 && (Array.IndexOf(aryFileExtenstionListDownload, fileExtensionRec) > -1)) {
 						strFailedMessage = "024|" + fileExtensionRec + "is not allowed file extension";
                         LogExec(pLoggerEvent, pSettingVo, "ERROR", fileExtensionRec + "is not allowed file extension - FilePath : " + pFilePath);
                     }
                 }
-                else if (bAllowOrLimitDownload == 1) {
+                else if (iAllowOrLimitDownload == 1) {
                     if (arrLength > 0 && (Array.IndexOf(aryFileExtenstionListDownload, fileExtensionRec) < 0)) {
 						strFailedMessage = "024|" + fileExtensionRec + "is not allowed file extension";
                         LogExec(pLoggerEvent, pSettingVo, "ERROR", fileExtensionRec + "is not allowed file extension - FilePath : " + pFilePath);
@@ -2552,7 +2530,7 @@ namespace Com.Obtarix.KUpload.Util {
 
             if (aryAllowExternalDownloadUrlList != null) {
                 bool bExist = false;
-                for (int i = 0, iAllowDirectoryPathListUploadLength = aryAllowExternalDownloadUrlList.Length; i < iAllowDirectoryPathListUploadLength; i++) {
+                for (int i = 0, iAllowExternalDownloadUrlListLength = aryAllowExternalDownloadUrlList.Length; i < iAllowExternalDownloadUrlListLength; i++) {
                     string sUrl = aryAllowExternalDownloadUrlList[i].ToLower();
                     string sRequestUrl = pUrl.ToLower();
                     // 허용 주소 뒤가 경로, 쿼리, 조각으로 이어질 때만 같은 호스트로 본다 (a.com 이 a.com.b.net 을 허용하지 않도록)
