@@ -19,7 +19,7 @@ namespace Com.Obtarix.KUpload
     /// <summary>
     /// SELRITIXHandler
     /// </summary>
-    public class SELRITIXHandler : Com.Obtarix.KUpload.Util.CommonUtils, IDisposable
+    public class SELRITIXHandler : CommonUtils, IDisposable
     {
         #region FIELD
 
@@ -136,7 +136,7 @@ namespace Com.Obtarix.KUpload
             try
             {
                 string testReq = pContext.Request.Params["r"];
-                string reqMethod = pContext.Request.HttpMethod.ToString();
+                string reqMethod = pContext.Request.HttpMethod;
 
                 if ((!VeltetecUtils.GetNullOrEmpty(testReq) && (testReq == "test" || testReq == "check")) || reqMethod.ToLower() == "options")
                 {
@@ -183,8 +183,7 @@ namespace Com.Obtarix.KUpload
                     settingVo.SetLogAddText(logString);
                 }
 
-                string storagePath = settingVo.GetTempPath();
-                storagePath = GetTempPath(LoggerEvent, settingVo, pContext);
+                string storagePath = GetTempPath(LoggerEvent, settingVo, pContext);
                 settingVo.SetTempPath(storagePath);
                 
                 if (commandMode != null)
@@ -630,18 +629,18 @@ namespace Com.Obtarix.KUpload
 
                     if (pMode == "aes128")
                     {
-                        if (pKey.Length > 16)
+                        if (pKey.Length > StaticVariables.iCipherKeySize128)
                         {
-                            pKey = pKey.Substring(0, 16);
+                            pKey = pKey.Substring(0, StaticVariables.iCipherKeySize128);
                         }
 
                         cipherMode = "1";
                     }
                     else if (pMode == "aes256")
                     {
-                        if (pKey.Length > 32)
+                        if (pKey.Length > StaticVariables.iCipherKeySize256)
                         {
-                            pKey = pKey.Substring(0, 32);
+                            pKey = pKey.Substring(0, StaticVariables.iCipherKeySize256);
                         }
 
                         cipherMode = "2";
@@ -782,18 +781,18 @@ namespace Com.Obtarix.KUpload
 
                     if (pMode == "aes128")
                     {
-                        if (pKey.Length > 16)
+                        if (pKey.Length > StaticVariables.iCipherKeySize128)
                         {
-                            pKey = pKey.Substring(0, 16);
+                            pKey = pKey.Substring(0, StaticVariables.iCipherKeySize128);
                         }
 
                         cipherMode = "1";
                     }
                     else if (pMode == "aes256")
                     {
-                        if (pKey.Length > 32)
+                        if (pKey.Length > StaticVariables.iCipherKeySize256)
                         {
-                            pKey = pKey.Substring(0, 32);
+                            pKey = pKey.Substring(0, StaticVariables.iCipherKeySize256);
                         }
 
                         cipherMode = "2";
@@ -946,11 +945,11 @@ namespace Com.Obtarix.KUpload
                 rj.Key = Key;
                 rj.IV = IV;
 
-                ICryptoTransform pDataToEncrypt = rj.CreateEncryptor();
+                ICryptoTransform encryptor = rj.CreateEncryptor();
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, pDataToEncrypt, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
                     {
                         byte[] encoded = Encoding.UTF8.GetBytes(pString);
                         cryptoStream.Write(encoded, 0, encoded.Length);
@@ -997,19 +996,19 @@ namespace Com.Obtarix.KUpload
                 rj.Key = Key;
                 rj.IV = IV;
 
-                ICryptoTransform encryptor = rj.CreateDecryptor(rj.Key, rj.IV);
+                ICryptoTransform decryptor = rj.CreateDecryptor(rj.Key, rj.IV);
 
-                using (MemoryStream msEncrypt = new MemoryStream())
+                using (MemoryStream msDecrypt = new MemoryStream())
                 {
-                    using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Write))
                     {
                         byte[] encoded = Convert.FromBase64String(pString);
-                        csEncrypt.Write(encoded, 0, encoded.Length);
-                        csEncrypt.FlushFinalBlock();
-                        csEncrypt.Close();
-                        returnValue = Encoding.UTF8.GetString(msEncrypt.ToArray());
+                        csDecrypt.Write(encoded, 0, encoded.Length);
+                        csDecrypt.FlushFinalBlock();
+                        csDecrypt.Close();
+                        returnValue = Encoding.UTF8.GetString(msDecrypt.ToArray());
 
-                        msEncrypt.Close();
+                        msDecrypt.Close();
                     }
                 }
             }
