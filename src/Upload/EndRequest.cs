@@ -38,18 +38,17 @@ namespace Com.Obtarix.KUpload.Upload
                 String strTempPath = settingVo.GetTempPath();
                 String strPhysicalPath = settingVo.GetPhysicalPath();
                 String strVirtualPath = settingVo.GetVirtualPath();
-                String k12 = (String)htParameter["k12"];
-                String k99 = (String)htParameter["k99"];
+                String strGuid = (String)htParameter["k12"];
 
-                String strTempFolder = GetTempFolder(settingVo, strTempPath, k12);
-                String strTempFilePath = strTempFolder + cFileSeparator + k12 + StaticVariables.strTempSuffix;
+                String strTempFolder = GetTempFolder(settingVo, strTempPath, strGuid);
+                String strTempFilePath = strTempFolder + cFileSeparator + strGuid + StaticVariables.strTempSuffix;
 
                 // 공용 증명값 정보 읽기, 삭제
                 String strShareValue = "";
                 if (settingVo.GetUseShareValue())
                 {
-                    strShareValue = ShareValueInfoReadWrite(settingVo, "R", k12, "");
-                    ShareValueInfoReadWrite(settingVo, "D", k12, "");
+                    strShareValue = ShareValueInfoReadWrite(settingVo, "R", strGuid, "");
+                    ShareValueInfoReadWrite(settingVo, "D", strGuid, "");
                 }
 
                 if (!System.IO.File.Exists(strTempFilePath))
@@ -60,7 +59,7 @@ namespace Com.Obtarix.KUpload.Upload
                     return;
                 }
 
-                String strNewFileLocation = FileLocationInfoReadWrite(settingVo, "R", k12, "");
+                String strNewFileLocation = FileLocationInfoReadWrite(settingVo, "R", strGuid, "");
                 String strOriginalFileName = (strNewFileLocation + StaticVariables.strVertical).Split(StaticVariables.strVertical)[1];
 				strNewFileLocation = strNewFileLocation.Split(StaticVariables.strVertical)[0];
 
@@ -80,16 +79,16 @@ namespace Com.Obtarix.KUpload.Upload
                 {
                     // 파일 이어올리기시 업로드한 ReWriteTemp 파일 목록을 조회한다.
                     System.IO.DirectoryInfo oTempDir = new System.IO.DirectoryInfo(strTempFolder);
-                    FileInfo[] arrRreWriteFile = oTempDir.GetFiles("*" + StaticVariables.strReWriteTempSuffix);
+                    FileInfo[] arrReWriteFile = oTempDir.GetFiles("*" + StaticVariables.strReWriteTempSuffix);
 
-                    if (arrRreWriteFile.Length > 0)
+                    if (arrReWriteFile.Length > 0)
                     {
                         try
                         {
-                            for (int i = 0; i < arrRreWriteFile.Length; i++)
+                            for (int i = 0; i < arrReWriteFile.Length; i++)
                             {
                                 // 파일명에 쓰여진 Seek 위치 가져오기
-                                long seekPos = long.Parse(VeltetecUtils.GetFileNameByPath(arrRreWriteFile[i].FullName).Split('.')[1]);
+                                long seekPos = long.Parse(VeltetecUtils.GetFileNameByPath(arrReWriteFile[i].FullName).Split('.')[1]);
                                 // 파일 쓰기
                                 int iMaxBufferSize = StaticVariables.iBufferSize;
                                 byte[] buffer = new byte[iMaxBufferSize];
@@ -97,7 +96,7 @@ namespace Com.Obtarix.KUpload.Upload
 
                                 using (FileStream toFs = System.IO.File.Open(strNewFileLocation, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
                                 {
-                                    FileStream fromFs = new FileStream(arrRreWriteFile[i].FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                                    FileStream fromFs = new FileStream(arrReWriteFile[i].FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                                     try
                                     {
                                         toFs.Seek(seekPos, SeekOrigin.Begin);
@@ -109,9 +108,9 @@ namespace Com.Obtarix.KUpload.Upload
                                     catch (Exception ex)
                                     {
                                         // 오류발생시 처리 - 모든 ReWrite 파일 삭제
-                                        for (int j = 0; j < arrRreWriteFile.Length; j++)
+                                        for (int j = 0; j < arrReWriteFile.Length; j++)
                                         {
-                                            if (arrRreWriteFile[j].Exists) arrRreWriteFile[j].Delete();
+                                            if (arrReWriteFile[j].Exists) arrReWriteFile[j].Delete();
                                         }
 
 
@@ -127,7 +126,7 @@ namespace Com.Obtarix.KUpload.Upload
                                         fromFs.Close();
 
                                         // 파일 쓰기 후 ReWriteTemp 파일 삭제
-                                        arrRreWriteFile[i].Delete();
+                                        arrReWriteFile[i].Delete();
                                     }
                                 }
                             }
@@ -135,9 +134,9 @@ namespace Com.Obtarix.KUpload.Upload
                         catch (Exception ex)
                         {
                             // 오류발생시 처리 - 모든 ReWrite 파일 삭제
-                            for (int i = 0; i < arrRreWriteFile.Length; i++)
+                            for (int i = 0; i < arrReWriteFile.Length; i++)
                             {
-                                if (arrRreWriteFile[i].Exists) arrRreWriteFile[i].Delete();
+                                if (arrReWriteFile[i].Exists) arrReWriteFile[i].Delete();
                             }
 
                             LogExec(eLoggerEvent, settingVo, "ERROR", "Error : " + ex.ToString());
@@ -208,7 +207,7 @@ namespace Com.Obtarix.KUpload.Upload
                         oEvent.SetFileIndex(fileIndex);
                         oEvent.SetCustomObject(settingVo.GetCustomObject());
                         oEvent.SetOriginalFileName(strOriginalFileName);
-                        oEvent.SetGuid(k12);
+                        oEvent.SetGuid(strGuid);
                         oEvent.SetHashValue(responseHashValue);
                         oEvent.SetShareValue(strShareValue);
 

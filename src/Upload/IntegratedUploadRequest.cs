@@ -283,7 +283,7 @@ namespace Com.Obtarix.KUpload.Upload {
 							FileStream fsNewFile = null;
 							int bufferSize = StaticVariables.iBufferSize;
 							byte[] byteBuffer = new byte[ bufferSize ];
-							byte[] byteDecryptBuffer = new byte[ bufferSize + 16 ];
+							byte[] byteDecryptBuffer = new byte[ bufferSize + StaticVariables.iCipherBlockSize ];
 							int length = 0;
 							int iDecryptTransLength = 0;
 							try {

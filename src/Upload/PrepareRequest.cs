@@ -114,17 +114,17 @@ namespace Com.Obtarix.KUpload.Upload
 
                 if (!(strResumeFlag == "1" && strFileIndex != string.Empty && strFileIndex == "1"))
                 {
-                    DirectoryInfo finfo = new DirectoryInfo(strLogTempDir);
+                    DirectoryInfo dirInfo = new DirectoryInfo(strLogTempDir);
 
-                    while (finfo.Exists == true)
+                    while (dirInfo.Exists == true)
                     {
-                        strTempFolderGuid = strTempFolderOriginalGuid + "_" + StaticVariables.lGuidAdditionNumber.ToString().PadLeft(12, Convert.ToChar("0"));
+                        strTempFolderGuid = strTempFolderOriginalGuid + "_" + StaticVariables.lGuidAdditionNumber.ToString().PadLeft(12, '0');
 
                         StaticVariables.lGuidAdditionNumber++;
 
                         strLogTempDir = strTempPath + cPathChar + strTempFolderGuid + cPathChar;
 
-                        finfo = new DirectoryInfo(strLogTempDir);
+                        dirInfo = new DirectoryInfo(strLogTempDir);
                     }
                 }
 
@@ -306,12 +306,12 @@ namespace Com.Obtarix.KUpload.Upload
                     {
                         CommonUtils.LogExec(this.eLoggerEvent, this.settingVo, "ERROR", "BeforeUploadEvent Exception : " + e.ToString());
 
-                        string strCustomToE = "100|BeforeUploadEvent Exception : " + e.Message;
+                        string strEventError = "100|BeforeUploadEvent Exception : " + e.Message;
 
-                        strCustomToE = "[FAIL]" + CommonUtils.GetEncryptStringCommon(strCustomToE, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]);
+                        strEventError = "[FAIL]" + CommonUtils.GetEncryptStringCommon(strEventError, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]);
 
                         this.hcContext.Response.Clear();
-                        this.hcContext.Response.Write("<SELRITIX>" + strCustomToE + "</SELRITIX>");
+                        this.hcContext.Response.Write("<SELRITIX>" + strEventError + "</SELRITIX>");
 
                         return;
                     }
@@ -336,13 +336,13 @@ namespace Com.Obtarix.KUpload.Upload
 
                 if (customError == null)
                 {
-                    string strChkPath = CommonUtils.CheckFilePath(this.eLoggerEvent, this.settingVo, strDestFileLocation);
+                    string strCheckFilePath = CommonUtils.CheckFilePath(this.eLoggerEvent, this.settingVo, strDestFileLocation);
 
                     /* file location check */
-                    if (VeltetecUtils.GetNullOrEmpty(strChkPath) == false)
+                    if (VeltetecUtils.GetNullOrEmpty(strCheckFilePath) == false)
                     {
                         this.hcContext.Response.Clear();
-                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(strChkPath, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
+                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(strCheckFilePath, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
 
                         /* end */
                         return;
@@ -351,24 +351,24 @@ namespace Com.Obtarix.KUpload.Upload
                     /* file name ext check */
                     string strFileName = Path.GetFileName(strDestFileLocation);
 
-                    string strCustomName = CommonUtils.CheckUploadFileName(this.eLoggerEvent, this.settingVo, strFileName);
+                    string strCheckFileName = CommonUtils.CheckUploadFileName(this.eLoggerEvent, this.settingVo, strFileName);
 
-                    if (VeltetecUtils.GetNullOrEmpty(strCustomName) == false)
+                    if (VeltetecUtils.GetNullOrEmpty(strCheckFileName) == false)
                     {
                         this.hcContext.Response.Clear();
-                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(strCustomName, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
+                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(strCheckFileName, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
 
                         /* end */
                         return;
                     }
 
                     /* ETC */
-                    string strCustomFolder = CommonUtils.AllowDirectoryPathCheck(this.eLoggerEvent, this.settingVo, strDestFileLocation, "U");
+                    string strCheckDirectory = CommonUtils.AllowDirectoryPathCheck(this.eLoggerEvent, this.settingVo, strDestFileLocation, "U");
 
-                    if (VeltetecUtils.GetNullOrEmpty(strCustomFolder) == false)
+                    if (VeltetecUtils.GetNullOrEmpty(strCheckDirectory) == false)
                     {
                         this.hcContext.Response.Clear();
-                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(strCustomFolder, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
+                        this.hcContext.Response.Write("<SELRITIX>[FAIL]" + CommonUtils.GetEncryptStringCommon(strCheckDirectory, (string)this.htParameter["secureMode"], (string)this.htParameter["secureKey"]) + "</SELRITIX>");
 
                         /* end */
                         return;
