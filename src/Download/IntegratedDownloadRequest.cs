@@ -64,8 +64,8 @@ namespace Com.Obtarix.KUpload.Download
             string tempPath = settingVo.GetTempPath();
             string runTimes = settingVo.GetRuntimes();
 
-            string strReceiveUserID = (string)htParameter["k12"];
-            string strSuccessShow = (string)htParameter["k39"];
+            string strId = (string)htParameter["k12"];
+            string strUniqueId = (string)htParameter["k39"];
             string strDownloadStatusSave = settingVo.GetDownloadStatusSave();
 
             try
@@ -85,17 +85,17 @@ namespace Com.Obtarix.KUpload.Download
                             {
                                 hcContext.Response.AddHeader("X-veltetec-err", "403|Download request validation failed");
                             }
-                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                             {
-                                if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                 {
                                     if (strDownloadStatusSave == "session")
                                     {
-                                        hcContext.Application.Set(strReceiveUserID, "F|0|403|Download request validation failed");
+                                        hcContext.Application.Set(strId, "F|0|403|Download request validation failed");
                                     }
                                     else if (strDownloadStatusSave == "file")
                                     {
-                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|403|Download request validation failed");
+                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|403|Download request validation failed");
                                     }
                                 }
                             }
@@ -113,17 +113,17 @@ namespace Com.Obtarix.KUpload.Download
                         {
                             hcContext.Response.AddHeader("X-veltetec-err", "404|Download request validation failed");
                         }
-                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                         {
-                            if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                            if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                             {
                                 if (strDownloadStatusSave == "session")
                                 {
-                                    hcContext.Application.Set(strReceiveUserID, "F|0|404|Download request validation failed");
+                                    hcContext.Application.Set(strId, "F|0|404|Download request validation failed");
                                 }
                                 else if (strDownloadStatusSave == "file")
                                 {
-                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|404|Download request validation failed");
+                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|404|Download request validation failed");
                                 }
                             }
                         }
@@ -141,17 +141,17 @@ namespace Com.Obtarix.KUpload.Download
                         {
                             hcContext.Response.AddHeader("X-veltetec-err", "405|Download request validation failed");
                         }
-                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                         {
-                            if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                            if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                             {
                                 if (strDownloadStatusSave == "session")
                                 {
-                                    hcContext.Application.Set(strReceiveUserID, "F|0|405|Download request validation failed");
+                                    hcContext.Application.Set(strId, "F|0|405|Download request validation failed");
                                 }
                                 else if (strDownloadStatusSave == "file")
                                 {
-                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|405|Download request validation failed");
+                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|405|Download request validation failed");
                                 }
                             }
                         }
@@ -159,7 +159,6 @@ namespace Com.Obtarix.KUpload.Download
                     }
                 }
 
-                string strFileNumberingRule = (string)htParameter["k04"];
                 string[] strDownloadFilePath = GetParameterValue(htParameter, "k30");
                 string[] strDownloadFileName = GetParameterValue(htParameter, "k31");
                 string[] strDownloadCustomValue = GetParameterValue(htParameter, "k21");
@@ -264,17 +263,17 @@ namespace Com.Obtarix.KUpload.Download
                         {
                             hcContext.Response.AddHeader("X-veltetec-err", strErrorMessage);
                         }
-                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                         {
-                            if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                            if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                             {
                                 if (strDownloadStatusSave == "session")
                                 {
-                                    hcContext.Application.Set(strReceiveUserID, "F|0|" + strErrorMessage);
+                                    hcContext.Application.Set(strId, "F|0|" + strErrorMessage);
                                 }
                                 else if (strDownloadStatusSave == "file")
                                 {
-                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strErrorMessage);
+                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strErrorMessage);
                                 }
                             }
                         }
@@ -292,17 +291,17 @@ namespace Com.Obtarix.KUpload.Download
                     {
                         hcContext.Response.AddHeader("X-veltetec-err", strCustomErrorMessage);
                     }
-                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                     {
-                        if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                        if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                         {
                             if (strDownloadStatusSave == "session")
                             {
-                                hcContext.Application.Set(strReceiveUserID, "F|0|" + strCustomErrorMessage);
+                                hcContext.Application.Set(strId, "F|0|" + strCustomErrorMessage);
                             }
                             else if (strDownloadStatusSave == "file")
                             {
-                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strCustomErrorMessage);
+                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strCustomErrorMessage);
                             }
                         }
                     }
@@ -403,17 +402,17 @@ namespace Com.Obtarix.KUpload.Download
                                             {
                                                 hcContext.Response.AddHeader("X-veltetec-err", strCheckDownAllowURL);
                                             }
-                                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                                             {
-                                                if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                                if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                                 {
                                                     if (strDownloadStatusSave == "session")
                                                     {
-                                                        hcContext.Application.Set(strReceiveUserID, "F|0|" + strCheckDownAllowURL);
+                                                        hcContext.Application.Set(strId, "F|0|" + strCheckDownAllowURL);
                                                     }
                                                     else if (strDownloadStatusSave == "file")
                                                     {
-                                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strCheckDownAllowURL);
+                                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strCheckDownAllowURL);
                                                     }
                                                 }
                                             }
@@ -441,17 +440,17 @@ namespace Com.Obtarix.KUpload.Download
                                         {
                                             hcContext.Response.AddHeader("X-veltetec-err", "017|File to download does not exist");
                                         }
-                                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                                         {
-                                            if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                            if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                             {
                                                 if (strDownloadStatusSave == "session")
                                                 {
-                                                    hcContext.Application.Set(strReceiveUserID, "F|0|017|File to download does not exist");
+                                                    hcContext.Application.Set(strId, "F|0|017|File to download does not exist");
                                                 }
                                                 else if(strDownloadStatusSave == "file")
                                                 {
-                                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|017|File to download does not exist");
+                                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|017|File to download does not exist");
                                                 }
                                             }
                                         }
@@ -492,12 +491,12 @@ namespace Com.Obtarix.KUpload.Download
                         strFileOriginalName = GetHeaderFileName(hcContext, strFileOriginalName);
                     }
 
-                    if (!VeltetecUtils.GetNullOrEmpty(strReceiveUserID) && !IsSingleFolderName(strReceiveUserID))
+                    if (!VeltetecUtils.GetNullOrEmpty(strId) && !IsSingleFolderName(strId))
                     {
                         throw new ArgumentException("Invalid receive user id");
                     }
 
-                    string strZip = tempPath + StaticVariables.cPathChar.ToString() + strReceiveUserID + StaticVariables.cPathChar.ToString() + strReceiveUserID + ".zip";
+                    string strZip = tempPath + StaticVariables.cPathChar.ToString() + strId + StaticVariables.cPathChar.ToString() + strId + ".zip";
                     SendFileToClient(eLoggerEvent, hcContext, settingVo, htParameter, strZip, null, strFileOriginalName, false, null, true, null);
                 }
                 else
@@ -591,17 +590,17 @@ namespace Com.Obtarix.KUpload.Download
                             {
                                 hcContext.Response.AddHeader("X-veltetec-err", strErrorMessage);
                             }
-                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                             {
-                                if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                 {
                                     if (strDownloadStatusSave == "session")
                                     {
-                                        hcContext.Application.Set(strReceiveUserID, "F|0|" + strErrorMessage);
+                                        hcContext.Application.Set(strId, "F|0|" + strErrorMessage);
                                     }
                                     else if (strDownloadStatusSave == "file")
                                     {
-                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strErrorMessage);
+                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strErrorMessage);
                                     }
                                 }
                             }
@@ -623,17 +622,17 @@ namespace Com.Obtarix.KUpload.Download
                                     {
                                         hcContext.Response.AddHeader("X-veltetec-err", strCheckResult);
                                     }
-                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                                     {
-                                        if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                        if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                         {
                                             if (strDownloadStatusSave == "session")
                                             {
-                                                hcContext.Application.Set(strReceiveUserID, "F|0|" + strCheckResult);
+                                                hcContext.Application.Set(strId, "F|0|" + strCheckResult);
                                             }
                                             else if (strDownloadStatusSave == "file")
                                             {
-                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strCheckResult);
+                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strCheckResult);
                                             }
                                         }
                                     }
@@ -648,17 +647,17 @@ namespace Com.Obtarix.KUpload.Download
                                     {
                                         hcContext.Response.AddHeader("X-veltetec-err", strCheckCheckFileExt);
                                     }
-                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                                     {
-                                        if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                        if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                         {
                                             if (strDownloadStatusSave == "session")
                                             {
-                                                hcContext.Application.Set(strReceiveUserID, "F|0|" + strCheckCheckFileExt);
+                                                hcContext.Application.Set(strId, "F|0|" + strCheckCheckFileExt);
                                             }
                                             else if (strDownloadStatusSave == "file")
                                             {
-                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strCheckCheckFileExt);
+                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strCheckCheckFileExt);
                                             }
                                         }
                                     }
@@ -673,17 +672,17 @@ namespace Com.Obtarix.KUpload.Download
                                     {
                                         hcContext.Response.AddHeader("X-veltetec-err", strCheckAllowFolder);
                                     }
-                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                                     {
-                                        if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                        if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                         {
                                             if (strDownloadStatusSave == "session")
                                             {
-                                                hcContext.Application.Set(strReceiveUserID, "F|0|" + strCheckAllowFolder);
+                                                hcContext.Application.Set(strId, "F|0|" + strCheckAllowFolder);
                                             }
                                             else if (strDownloadStatusSave == "file")
                                             {
-                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strCheckAllowFolder);
+                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strCheckAllowFolder);
                                             }
                                         }
                                     }
@@ -699,17 +698,17 @@ namespace Com.Obtarix.KUpload.Download
                                 {
                                     hcContext.Response.AddHeader("X-veltetec-err", "017|File to download does not exist");
                                 }
-                                else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                                else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                                 {
-                                    if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                    if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                     {
                                         if (strDownloadStatusSave == "session")
                                         {
-                                            hcContext.Application.Set(strReceiveUserID, "F|0|017|File to download does not exist");
+                                            hcContext.Application.Set(strId, "F|0|017|File to download does not exist");
                                         }
                                         else if (strDownloadStatusSave == "file")
                                         {
-                                            DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|017|File to download does not exist");
+                                            DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|017|File to download does not exist");
                                         }
                                     }
                                 }
@@ -728,17 +727,17 @@ namespace Com.Obtarix.KUpload.Download
                                     {
                                         hcContext.Response.AddHeader("X-veltetec-err", strCheckDownAllowURL);
                                     }
-                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                                     {
-                                        if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                        if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                         {
                                             if (strDownloadStatusSave == "session")
                                             {
-                                                hcContext.Application.Set(strReceiveUserID, "F|0|" + strCheckDownAllowURL);
+                                                hcContext.Application.Set(strId, "F|0|" + strCheckDownAllowURL);
                                             }
                                             else if (strDownloadStatusSave == "file")
                                             {
-                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strCheckDownAllowURL);
+                                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strCheckDownAllowURL);
                                             }
                                         }
                                     }
@@ -817,17 +816,17 @@ namespace Com.Obtarix.KUpload.Download
                             {
                                 hcContext.Response.AddHeader("X-veltetec-err", strErrorMessage);
                             }
-                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                            else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                             {
-                                if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                                if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                                 {
                                     if (strDownloadStatusSave == "session")
                                     {
-                                        hcContext.Application.Set(strReceiveUserID, "F|0|" + strErrorMessage);
+                                        hcContext.Application.Set(strId, "F|0|" + strErrorMessage);
                                     }
                                     else if (strDownloadStatusSave == "file")
                                     {
-                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strErrorMessage);
+                                        DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strErrorMessage);
                                     }
                                 }
                             }
@@ -839,10 +838,10 @@ namespace Com.Obtarix.KUpload.Download
                 LogExec(eLoggerEvent, settingVo, "INFO", "File download OK");
 
                 string strSuccessMessage = string.Empty;
-                if (strDownloadFilePath.Length > 1 && !VeltetecUtils.GetNullOrEmpty(strCompressionYN) && strCompressionYN == "1" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID) && IsSingleFolderName(strReceiveUserID))
+                if (strDownloadFilePath.Length > 1 && !VeltetecUtils.GetNullOrEmpty(strCompressionYN) && strCompressionYN == "1" && !VeltetecUtils.GetNullOrEmpty(strId) && IsSingleFolderName(strId))
                 {
-                    string strZipFileDir = tempPath + StaticVariables.cPathChar.ToString() + strReceiveUserID;
-                    File.Delete(tempPath + StaticVariables.cPathChar.ToString() + strReceiveUserID + StaticVariables.cPathChar.ToString() + strReceiveUserID + ".zip");
+                    string strZipFileDir = tempPath + StaticVariables.cPathChar.ToString() + strId;
+                    File.Delete(tempPath + StaticVariables.cPathChar.ToString() + strId + StaticVariables.cPathChar.ToString() + strId + ".zip");
                     Directory.Delete(strZipFileDir);
                 }
 
@@ -871,17 +870,17 @@ namespace Com.Obtarix.KUpload.Download
                         {
                             hcContext.Response.AddHeader("X-veltetec-err", strErrorMessage);
                         }
-                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                        else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                         {
-                            if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                            if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                             {
                                 if (strDownloadStatusSave == "session")
                                 {
-                                    hcContext.Application.Set(strReceiveUserID, "F|0|" + strErrorMessage);
+                                    hcContext.Application.Set(strId, "F|0|" + strErrorMessage);
                                 }
                                 else if (strDownloadStatusSave == "file")
                                 {
-                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strErrorMessage);
+                                    DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strErrorMessage);
                                 }
                             }
                         }
@@ -898,17 +897,17 @@ namespace Com.Obtarix.KUpload.Download
                     {
                         hcContext.Response.AddHeader("X-veltetec-err", strSuccessMessage);
                     }
-                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                    else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                     {
-                        if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                        if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                         {
                             if (strDownloadStatusSave == "session")
                             {
-                                hcContext.Application.Set(strReceiveUserID, "F|0|" + strSuccessMessage);
+                                hcContext.Application.Set(strId, "F|0|" + strSuccessMessage);
                             }
                             else if (strDownloadStatusSave == "file")
                             {
-                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|" + strSuccessMessage);
+                                DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|" + strSuccessMessage);
                             }
                         }
                     }
@@ -923,17 +922,17 @@ namespace Com.Obtarix.KUpload.Download
                 {
                     hcContext.Response.AddHeader("X-veltetec-err", "500|Integrated Download Request Error Exception: " + e.Message);
                 }
-                else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strReceiveUserID))
+                else if (runTimes == "html5" && !VeltetecUtils.GetNullOrEmpty(strId))
                 {
-                    if (VeltetecUtils.GetNullOrEmpty(strSuccessShow) || strSuccessShow != "0")
+                    if (VeltetecUtils.GetNullOrEmpty(strUniqueId) || strUniqueId != "0")
                     {
                         if (strDownloadStatusSave == "session")
                         {
-                            hcContext.Application.Set(strReceiveUserID, "F|0|500|Integrated Download Request Error Exception : " + e.Message);
+                            hcContext.Application.Set(strId, "F|0|500|Integrated Download Request Error Exception : " + e.Message);
                         }
                         else if (strDownloadStatusSave == "file")
                         {
-                            DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strReceiveUserID, "F|0|500|Integrated Download Request Error Exception : " + e.Message);
+                            DownloadStatusInfoReadWrite(settingVo, tempPath, "W", strId, "F|0|500|Integrated Download Request Error Exception : " + e.Message);
                         }
                     }
                 }

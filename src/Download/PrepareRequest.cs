@@ -96,7 +96,7 @@ namespace Com.Obtarix.KUpload.Download
 				string[] aryFilePath = GetParameterValue(htParameter, "k30");
 				string[] aryFileName = GetParameterValue(htParameter, "k31");
 				string[] aryCustomValue = GetParameterValue(htParameter, "k21");
-                string strZipFileName = (string)this.htParameter["k05"];
+                string strCompressionYN = (string)this.htParameter["k05"];
 
 				int intFileCount = aryFilePath.Length;
 				long longFileSizeTotal = 0;
@@ -221,7 +221,7 @@ namespace Com.Obtarix.KUpload.Download
 							else
 							{
 								// Proceed with compression
-								if(strZipFileName == "1")
+								if(strCompressionYN == "1")
 								{
 									string[] aryPath = GetParameterValue(htParameter, "k31");
 
@@ -467,7 +467,7 @@ namespace Com.Obtarix.KUpload.Download
 				
 				    if(intFileCount > 1)
 				    {
-					    if(strZipFileName == "1")
+					    if(strCompressionYN == "1")
                         {
 						    string[] aryPath = GetParameterValue(htParameter, "k31");
 
@@ -521,7 +521,7 @@ namespace Com.Obtarix.KUpload.Download
                 }
                 else
                 {
-                    this.hcContext.Response.Write(Com.Obtarix.KUpload.Util.CommonUtils.GetResponseString(this.hcContext, this.htParameter, "<SELRITIX>[OK]</SELRITIX>"));
+                    this.hcContext.Response.Write(GetResponseString(this.hcContext, this.htParameter, "<SELRITIX>[OK]</SELRITIX>"));
                 }
             }
 			catch(Exception ex)
