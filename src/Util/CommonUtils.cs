@@ -329,8 +329,7 @@ namespace Com.Obtarix.KUpload.Util {
         protected static string FileLocationInfoReadWrite(SettingVo pSettingVo, string pMode, string pGuid, string pNewfilelocation) {
             char cPathChar = StaticVariables.cPathChar;
             string tempPath = pSettingVo.GetTempPath();
-            string guid = pGuid;
-            string TextFilePath = GetTempFolder(pSettingVo, tempPath, guid) + cPathChar + guid + StaticVariables.strTempSuffix;
+            string TextFilePath = GetTempFolder(pSettingVo, tempPath, pGuid) + cPathChar + pGuid + StaticVariables.strTempSuffix;
 
             if (pMode == "R") {
                 string strTextValue = String.Empty;
@@ -348,8 +347,7 @@ namespace Com.Obtarix.KUpload.Util {
         protected static string ShareValueInfoReadWrite(SettingVo pSettingVo, string pMode, string pGuid, string pShareValue) {
             char cPathChar = StaticVariables.cPathChar;
             string tempPath = pSettingVo.GetTempPath();
-            string guid = pGuid;
-            string TextFilePath = GetTempFolder(pSettingVo, tempPath, guid) + cPathChar + guid + StaticVariables.strSVTempSuffix;
+            string TextFilePath = GetTempFolder(pSettingVo, tempPath, pGuid) + cPathChar + pGuid + StaticVariables.strSVTempSuffix;
 
             if (pMode == "R") {
                 string strTextValue = String.Empty;
@@ -902,9 +900,9 @@ namespace Com.Obtarix.KUpload.Util {
 
 				string sUseEncryptFile = (string)pParameter ["k02"];
                 string sUseHashFile = (string)pParameter["k03"];
-                string strVersion = StaticVariables.strServerVersion.Substring(0, 11);
+                string strKey = StaticVariables.strServerVersion.Substring(0, 11);
                 if (!string.IsNullOrEmpty((string)pParameter["secureKey"])) {
-                    strVersion = ((string)pParameter["secureKey"]).Substring(0, 11);
+                    strKey = ((string)pParameter["secureKey"]).Substring(0, 11);
                 }
 
                 RijndaelManaged rijndael = null;
@@ -922,7 +920,7 @@ namespace Com.Obtarix.KUpload.Util {
                         int iCipherBlockSize = StaticVariables.iCipherBlockSize;
                         byte[] keyArr = new byte[iCipherKeySize];
                         byte[] ivArr = new byte[iCipherBlockSize];
-						byte[] keyStrArr = Encoding.UTF8.GetBytes (strVersion);
+						byte[] keyStrArr = Encoding.UTF8.GetBytes (strKey);
                         Array.Copy(keyStrArr, keyArr, Math.Min(keyArr.Length, keyStrArr.Length));
                         Array.Copy(keyStrArr, ivArr, Math.Min(ivArr.Length, keyStrArr.Length));
                         rijndael = new RijndaelManaged();
@@ -945,7 +943,7 @@ namespace Com.Obtarix.KUpload.Util {
                 string sId = (string)pParameter ["k12"];
                 if (!VeltetecUtils.GetNullOrEmpty(sUseHashFile)) {
                     if (sUseHashFile == "1") {
-                        hmac = new HMACSHA256(new ASCIIEncoding().GetBytes(strVersion));
+                        hmac = new HMACSHA256(new ASCIIEncoding().GetBytes(strKey));
                         if (!VeltetecUtils.GetNullOrEmpty(pParameter["k19x"])) {
                             long resumeposition = long.Parse((string)pParameter["k19x"]);
                             if (startPosition > resumeposition) {
@@ -2222,11 +2220,9 @@ namespace Com.Obtarix.KUpload.Util {
 
 		protected static string DownloadStatusInfoReadWrite(SettingVo pSettingVo, string pTempPath, string pMode, string pGuid, string pStatus) {
 			char cPathChar = StaticVariables.cPathChar;
-			string tempPath = pTempPath;
-			string guid = pGuid;
-			string TextFilePath = GetTempFolder (pSettingVo, tempPath, guid) + cPathChar;
+			string StatusFolderPath = GetTempFolder (pSettingVo, pTempPath, pGuid) + cPathChar;
 
-			DirectoryInfo dir = new DirectoryInfo (TextFilePath);
+			DirectoryInfo dir = new DirectoryInfo (StatusFolderPath);
 			FileInfo[] fi = dir.GetFiles ("*.tmp");
 
 			if (pMode == "R") {
@@ -2275,7 +2271,7 @@ namespace Com.Obtarix.KUpload.Util {
 					}
 				}
 
-				using (FileStream fs = new FileStream (TextFilePath + pStatus.Replace("|", "^") + ".tmp", FileMode.Create, FileAccess.Write, FileShare.None)) {
+				using (FileStream fs = new FileStream (StatusFolderPath + pStatus.Replace("|", "^") + ".tmp", FileMode.Create, FileAccess.Write, FileShare.None)) {
 					fs.SetLength (0);
 					fs.Close ();
 				}
@@ -2284,7 +2280,7 @@ namespace Com.Obtarix.KUpload.Util {
 			}
 
             if (pMode == "D") {
-                ForceDeleteDirectory(TextFilePath);
+                ForceDeleteDirectory(StatusFolderPath);
 
                 return "";
             }
@@ -2322,17 +2318,17 @@ namespace Com.Obtarix.KUpload.Util {
                     }
                     break;
                 case "2":
-                    string strVersion = StaticVariables.strServerVersion.Substring (0, 11);
+                    string strKey = StaticVariables.strServerVersion.Substring (0, 11);
 					if (pHashKey != "") {
 						if (pHashKey.Length > 16) {
-							strVersion = pHashKey.Substring (0, 16);
+							strKey = pHashKey.Substring (0, 16);
 						}
 						else {
-							strVersion = pHashKey;
+							strKey = pHashKey;
 						}
 					}
                     
-                    HMACSHA256 hmac = new HMACSHA256(new ASCIIEncoding().GetBytes(strVersion));
+                    HMACSHA256 hmac = new HMACSHA256(new ASCIIEncoding().GetBytes(strKey));
                     int bufferLength = StaticVariables.iBufferSize;
                     byte[] buffer = new byte[bufferLength];
                     int bytesRead = 0;
