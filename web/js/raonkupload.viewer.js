@@ -20,7 +20,11 @@ function raonkuploadAjaxText(url, callback) {
     var xhr = new XMLHttpRequest();
     xhr.onreadystatechange = function () {
         if (xhr.readyState == 4) {
-            callback(xhr.responseText);
+            if (document.readyState == 'loading') {
+                document.addEventListener('DOMContentLoaded', function () { callback(xhr.responseText); });
+            } else {
+                callback(xhr.responseText);
+            }
         }
     };
     xhr.open('GET', url, true);
